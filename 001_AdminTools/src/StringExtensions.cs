@@ -1,0 +1,227 @@
+using System;
+using System.Text;
+
+namespace AdminTools
+{
+    /// <summary>
+    /// Contains commonly used string extensions.
+    /// </summary>
+    public static class StringExtensions
+    {
+        #region "Helps" 
+        /// <summary>
+        /// Repeats the input the given number of times.
+        /// </summary>
+        public static string Repeat(this string input, int count)
+        {
+            // Null and empty input give an empty string for any count.
+            if (!string.IsNullOrEmpty(input))
+            {
+                // A negative count makes this capacity negative, which throws
+                // ArgumentOutOfRangeException; a count of zero returns an empty string.
+                var builder = new StringBuilder(input.Length * count);
+                for (int i = 0; i < count; i++)
+                {
+                    builder.Append(input);
+                }
+                return builder.ToString();
+            }
+            else
+            {
+                return string.Empty;
+            }
+        }
+
+
+        /// <summary>
+        /// Gets up to two characters after the last decimal point.
+        /// </summary>
+        public static string wqAfterDecimal(this string input)
+        {
+            
+            int len = input.Length;
+            int pos = input.LastIndexOf(".");
+            // A point at index 0 counts as no decimal point, so ".5" returns an empty string.
+            if (pos > 0)
+            {
+                // For "12.345", len is 6 and pos is 2, so Min(2, 3) takes "34"; for "12." the
+                // length is 0 and the result is empty.
+                return input.Substring(pos + 1, Math.Min(2, len - pos - 1));
+            }
+            else
+                return "";
+        }
+
+
+        /// <summary>
+        /// Replaces the character at the given position.
+        /// </summary>
+        public static string wqReplacePosChar(this string input, char Chr, int Pos)
+        {
+            string strRight = null;
+            string ReplaceIt = ".";
+            try
+            {
+                string strLeft = input.Substring(0, Pos);
+                // This start index works out to Pos + 1, so the character at Pos is dropped and
+                // replaced by Chr. For "abcd", Pos 1, 'X' the result is "aXcd".
+                strRight = input.Substring(input.Length - (input.Length - Pos - 1));
+                ReplaceIt = $"{strLeft.ToString()}{Chr.ToString()}{strRight.ToString()}";
+            }
+            catch
+            {
+                // Any exception, such as Pos being negative or at or past the end (for "abcd", Pos
+                // 4 fails here) or a null input, makes the result "*" instead of propagating.
+                ReplaceIt = "*";
+            }
+            return ReplaceIt;
+        }
+
+
+        /// <summary>
+        /// Gets the left characters (how many).
+        /// </summary>
+        /// <param name="input">The input (this).</param>
+        /// <param name="howMany">How many.</param>
+        /// <returns></returns>
+        public static string wqLeft(this string input, int howMany)
+        {
+            if (String.IsNullOrWhiteSpace(input)) return String.Empty;
+            var trimmedstring = input.Trim();
+            // The count is compared with the trimmed length, but the characters are taken from the
+            // untrimmed input, so leading spaces are included. For "  abc" with howMany 2 the
+            // result is two spaces. A negative count throws.
+            return howMany < trimmedstring.Length ? input.Substring(0, howMany) : trimmedstring;
+        }
+
+
+        /// <summary>
+        /// Gets the right characters (how many).
+        /// </summary>
+        /// <param name="input">The input (this).</param>
+        /// <param name="howMany">How many.</param>
+        /// <returns></returns>
+        public static string wqRight(this string input, int howMany)
+        {
+            if (String.IsNullOrWhiteSpace(input)) return String.Empty;
+            var trimmedstring = input.Trim();
+            // Both the check and the cut use the trimmed text, so "  abcd " with 2 gives "cd". A
+            // negative count throws.
+            return howMany < trimmedstring.Length ? trimmedstring.Substring(trimmedstring.Length - howMany) : trimmedstring;
+        }
+
+
+        /// <summary>
+        /// Removes the given number of characters from the end.
+        /// </summary>
+        public static string wqTrimRight(this string input, int howMany)
+        {
+            if (String.IsNullOrWhiteSpace(input)) return String.Empty;
+            // Removing as many characters as the string holds, or more, or a negative number,
+            // yields an empty string. "abcde" with 2 gives "abc".
+            if (howMany >= input.Length || howMany < 0) return String.Empty;
+            return input.Substring(0, input.Length - howMany);
+        }
+
+        /// <summary>
+        /// Reverses a string.
+        /// </summary>
+        /// <param name="input">The string to reverse.</param>
+        /// <returns>The reversed string.</returns>
+        public static string wqReverse(this string input)
+        {
+            // Whitespace-only input returns empty rather than the reversed spaces.
+            if (String.IsNullOrWhiteSpace(input)) return String.Empty;
+
+            char[] characters = input.ToCharArray();
+            Array.Reverse(characters);
+            return new String(characters);
+        }
+
+        /// <summary>
+        /// Determines whether this instance is integer32 WQ.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is integer32 wq; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsInt32_WQ(this string Str)
+        {
+            int n = -2;
+            // TryParse returns false for null and uses the current culture; the initial value of n
+            // is always overwritten by the out parameter.
+            return Int32.TryParse(Str, out n);
+        }
+
+        /// <summary>
+        /// Determines whether this instance is integer64 WQ.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is integer64 wq; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsInt64_WQ(this string Str)
+        {
+            long n = -2;
+            return Int64.TryParse(Str, out n);
+        }
+
+
+        /// <summary>
+        /// Determines whether this instance is double WQ.  double=15-16 significant digits.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is double wq; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsDouble_WQ(this string Str)
+        {
+            double n = 2.0;
+            // Parsing follows the current culture's decimal and group separators, so the same text
+            // can pass on one machine and fail on another.
+            return Double.TryParse(Str, out n);
+        }
+
+
+        /// <summary>
+        /// Determines whether this instance is float WQ.  float=6-7 significant digits.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is float wq; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsFloat_WQ(this string Str)
+        {
+            float n = 2.0f;
+            return float.TryParse(Str, out n);
+        }
+
+        /// <summary>
+        /// Determines whether this instance is decimal WQ.  decimal=28-29 significant digits.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is decimal wq; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsDecimal_WQ(this string Str)
+        {
+            decimal n = 2m;
+            return decimal.TryParse(Str, out n);
+        }
+
+        /// <summary>
+        /// Determines whether this instance is date time WQ.
+        /// </summary>
+        /// <param name="Str">The string.</param>
+        /// <returns>
+        ///   <c>true</c> if the specified this is date time WQ; otherwise, <c>false</c>.
+        /// </returns>
+        public static bool IsDateTime_WQ(this string Str)
+        {
+            DateTime n;
+            // Accepted date formats depend on the current culture.
+            return DateTime.TryParse(Str, out n);
+        }
+        #endregion "Helps" //--------------------------------------------
+    } //END Class
+} //END Namespace
