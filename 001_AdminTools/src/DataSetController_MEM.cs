@@ -341,11 +341,13 @@ namespace AdminTools
             // The relation must leave DS before the constraints are cleared, because the
             // constraints it created cannot be removed while it is still in the DataSet.
             DS.Relations.Remove(DTRel);
+            LIST_Relation.Remove(RelationName);
 
             // This drops every constraint on both tables, including any primary key, not only the
-            // ones this relation created.
-            DS.Tables[ParentTable].Constraints.Clear();
+            // ones this relation created. The child goes first: its foreign key refers to the
+            // parent's unique key, which cannot be removed while the foreign key stands.
             DS.Tables[ChildTable].Constraints.Clear();
+            DS.Tables[ParentTable].Constraints.Clear();
 
             // The binding sources stay in LIST_BS but are detached, so they must be rebound before
             // use. Both tables are expected to have one.

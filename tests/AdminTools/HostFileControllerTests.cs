@@ -1,0 +1,105 @@
+using System.IO;
+using System.Linq;
+using AdminTools;
+using Xunit;
+
+public class HostFileControllerTests
+{
+    readonly string Dir = TestEnv.NewDir();
+    readonly HostFileController HFC = new HostFileController();
+
+    public HostFileControllerTests() { HostFileController.LG = TestEnv.Log(); }
+
+    string Hosts(params string[] Lines)
+    {
+        string FileName = Path.Combine(Dir, "hosts");
+        File.WriteAllLines(FileName, Lines);
+        return FileName;
+    }
+
+    int Rows => HFC.GetHostRec().Select().Length;
+
+    [Fact]
+    public void LoadsEditsAndSavesTheHostsFile()
+    {
+        string FileName = Hosts("# comment", "127.0.0.1 localhost", "", "10.0.0.1 intranet.local # office");
+        Assert.True(HFC.LoadFile(FileName, -1) > 0);
+        Assert.Equal(3, Rows);
+        Assert.Equal("# office", HFC.GetHostRec().Select("URL = 'intranet.local'")[0]["Remarks"]);
+
+        HFC.RawLineAdd("10.0.0.2 shop.example # QUARIRIX");
+        HFC.Rec_Add("10.0.0.3", "mail.example", "", "10.0.0.3 mail.example", false, true, false);
+        Assert.Equal((true, 1, "ERR"), HFC.IsURLAvailableInHost("shop.example"));
+        Assert.Equal((false, 0, "OK"), HFC.IsURLAvailableInHost("nothere.example"));
+
+        HFC.RemoveByURL("intranet");
+        HFC.RemoveByURL2("mail.example");
+        HFC.SaveHostFile(false);
+        Assert.Equal(new[] { "# comment", "127.0.0.1 localhost", "10.0.0.2 shop.example # QUARIRIX" }, File.ReadAllLines(FileName));
+
+        HFC.ChangeURL("shop.example", "store.example");
+        Assert.True(HFC.IsURLAvailableInHost("store.example").found);
+        Assert.False(HFC.IsURLAvailableInHost("shop.example").found);
+    }
+
+    [Fact]
+    public void DuplicatesAreKeptWhileLoadingAndSkippedAfterwards()
+    {
+        HFC.LoadFile(Hosts("10.0.0.1 a.example", "10.0.0.1 a.example"), 0);
+        Assert.Equal(2, Rows);
+        HFC.RawLineAdd("10.0.0.1 a.example");
+        HFC.RawLineAdd("10.0.0.1 b.example");
+        Assert.Equal(3, Rows);
+    }
+
+    [Fact]
+    public void AFileOverTheLineLimitIsNotLoaded()
+    {
+        Assert.True(HFC.LoadFile(Hosts("10.0.0.1 a", "10.0.0.2 b", "10.0.0.3 c"), 2) < 0);
+        Assert.Equal(0, Rows);
+    }
+
+    [Fact]
+    public void MissingFilesLeaveTheTableEmpty()
+    {
+        HFC.LoadFile(Path.Combine(Dir, "none"), -1);
+        HFC.LoadIPList(Path.Combine(Dir, "none.xml"));
+        Assert.Equal(0, Rows);
+    }
+
+    [Fact]
+    public void SearchTextIsMatchedLiterally()
+    {
+        HFC.Rec_Add("10.0.0.1", "axb.example", "", "", false, true, false);
+        HFC.Rec_Add("10.0.0.2", "o'k.example", "", "", false, true, false);
+        Assert.False(HFC.IsURLAvailableInHost("a*b").found);
+        Assert.False(HFC.IsURLAvailableInHost("a%b").found);
+        Assert.True(HFC.IsURLAvailableInHost("o'k").found);
+        HFC.Rec_Add("10.0.0.3", "a*b.example", "", "", false, true, false);
+        Assert.Equal(1, HFC.IsURLAvailableInHost("a*b").FoundRecords);
+    }
+
+    [Fact]
+    public void SavedIPListKeepsOnlyFirstTaggedEntriesAndLoadsBack()
+    {
+        string XML = Path.Combine(Dir, "IPList.xml");
+        HFC.RawLineAdd("10.0.0.1 keep.example  # FVPN 1");
+        HFC.RawLineAdd("10.0.0.2 keep.example  # FVPN 2");
+        HFC.RawLineAdd("10.0.0.3 other.example");
+        HFC.SaveIPList(XML);
+
+        var Loaded = new HostFileController();
+        Loaded.LoadIPList(XML);
+        var Row = Loaded.GetHostRec().Select().Single();
+        Assert.Equal("keep.example", Row["URL"]);
+        Assert.Equal("0.0.0.0", Row["IPAddr"]);
+    }
+
+    [Fact]
+    public void ResolvesNamesThisMachineKnows()
+    {
+        Assert.Contains("127.0.0.1", HFC.IPListOfURL("localhost"));
+        Assert.True(HFC.IsValidURL("localhost"));
+        Assert.False(HFC.IsValidURL("no-such-host.invalid"));
+    }
+}
