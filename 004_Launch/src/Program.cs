@@ -9,9 +9,9 @@ namespace Launch
         {
             try
             {
-                // Quotes keep a path with spaces whole; BaseDirectory already ends with a
-                // separator.
-                Process.Start("\"" + AppDomain.CurrentDomain.BaseDirectory + "DalriRen.exe\"");
+                // The path is passed as the file itself, so spaces need no quotes; BaseDirectory
+                // already ends with a separator.
+                Process.Start(AppDomain.CurrentDomain.BaseDirectory + "DalriRen.exe");
             }
             catch
             {
