@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using AdminTools;
+using Microsoft.Win32;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -38,6 +39,36 @@ static class TestEnv
         string FileName = Path.Combine(NewDir(), "stub.log");
         Environment.SetEnvironmentVariable("STUB_LOG", FileName);
         return FileName;
+    }
+
+    /// <summary>
+    /// Puts the device-tool stand-in where the code looks for RelPath beside the running program.
+    /// The test host's BaseDirectory has no trailing separator under Mono, and SystemTools joins it
+    /// both with and without one, so both places get it.
+    /// </summary>
+    public static string[] PlaceDeviceTool(string RelPath)
+    {
+        string Base = AppDomain.CurrentDomain.BaseDirectory;
+        string[] Targets = { Base + RelPath, Path.Combine(Base, RelPath) };
+        foreach (string Target in Targets)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Target));
+            File.Copy(Path.Combine(Base, "tap.exe"), Target, true);
+        }
+        return Targets;
+    }
+
+    /// <summary>Writes the values the installer leaves in the registry; null removes the key.</summary>
+    public static void SetRegistry(string InstallLocation, string AppData = "", string NIC_xml = "")
+    {
+        Registry.LocalMachine.DeleteSubKeyTree(RegistryInfo.KeyName, false);
+        if (InstallLocation == null) return;
+        using (var Key = Registry.LocalMachine.CreateSubKey(RegistryInfo.KeyName))
+        {
+            Key.SetValue("InstallLocation", InstallLocation);
+            Key.SetValue("AppData", AppData);
+            Key.SetValue("NIC_xml", NIC_xml);
+        }
     }
 
     /// <summary>Waits up to five seconds for a process that was not awaited to write its line.</summary>

@@ -280,11 +280,11 @@ namespace AdminTools
             }
         }
 
-        public void ClearFVPNEntries()
+        public void ClearQUARIRIXEntries()
         {
-            string Search = "Remarks LIKE '%# FVPN%'";
+            string Search = "Remarks LIKE '%# QUARIRIX%'";
 
-            LG.WriteLog("=================================== ClearFVPNEntries(): start ===================================");
+            LG.WriteLog("=================================== ClearQUARIRIXEntries(): start ===================================");
             DataRow[] DR = mTBL.TBL.Select(Search);
             LG.WriteLog(string.Format("   Search: '{0}'; Count: {1}", Search, DR.Length));
             if (DR.Length == 0) return;
@@ -296,7 +296,7 @@ namespace AdminTools
             }
             // The file is rewritten right away, but only when at least one tagged row was found.
             SaveHostFile(false);
-            LG.WriteLog("=================================== ClearFVPNEntries(): done ===================================");
+            LG.WriteLog("=================================== ClearQUARIRIXEntries(): done ===================================");
         }
 
         public (bool found, int FoundRecords, string whereSearch) IsURLAvailableInHost(string URL)
@@ -398,7 +398,7 @@ namespace AdminTools
             {
                 // With RemoveFVPN, tagged rows are left out of the file but stay in the table. An
                 // empty filter selects all current rows.
-                Search = "Remarks NOT LIKE '%# FVPN%'";
+                Search = "Remarks NOT LIKE '%# QUARIRIX%'";
             }
 
             DataRow[] DR = mTBL.TBL.Select(Search);
@@ -524,9 +524,9 @@ namespace AdminTools
 
         public void SaveIPList(string FileNameFull)
         {
-            // Only rows whose remarks contain "# FVPN 1" are meant to remain. The pattern also
-            // matches longer tags such as "# FVPN 10".
-            string Search = "Remarks NOT LIKE '%# FVPN 1%'";
+            // Only rows whose remarks contain "# QUARIRIX 1" are meant to remain. The pattern also
+            // matches longer tags such as "# QUARIRIX 10".
+            string Search = "Remarks NOT LIKE '%# QUARIRIX 1%'";
             // The export works on a copy, so the live table is untouched.
             DataTable DT = mTBL.TBL.Copy();
 
@@ -543,7 +543,8 @@ namespace AdminTools
             {
                 LG.WriteLog(string.Format("  {0}; {1}", DRR["IPAddr"], DRR["URL"]));
                 DRR["IPAddr"] = "0.0.0.0";
-                DRR["LineNr"] = "0";
+                // LineNr keeps its value: the copy keeps the table's key, and LoadIPList numbers
+                // each row afresh anyway.
                 DRR["RawLine"] = "";
             }
             try

@@ -83,16 +83,17 @@ public class HostFileControllerTests
     public void SavedIPListKeepsOnlyFirstTaggedEntriesAndLoadsBack()
     {
         string XML = Path.Combine(Dir, "IPList.xml");
-        HFC.RawLineAdd("10.0.0.1 keep.example  # FVPN 1");
-        HFC.RawLineAdd("10.0.0.2 keep.example  # FVPN 2");
+        HFC.RawLineAdd("10.0.0.1 keep.example  # QUARIRIX 1");
+        HFC.RawLineAdd("10.0.0.2 keep.example  # QUARIRIX 2");
         HFC.RawLineAdd("10.0.0.3 other.example");
+        HFC.RawLineAdd("10.0.0.4 also.example  # QUARIRIX 1");
         HFC.SaveIPList(XML);
 
         var Loaded = new HostFileController();
         Loaded.LoadIPList(XML);
-        var Row = Loaded.GetHostRec().Select().Single();
-        Assert.Equal("keep.example", Row["URL"]);
-        Assert.Equal("0.0.0.0", Row["IPAddr"]);
+        var Rows = Loaded.GetHostRec().Select();
+        Assert.Equal(new[] { "keep.example", "also.example" }, Rows.Select(r => r["URL"]));
+        Assert.All(Rows, r => Assert.Equal("0.0.0.0", r["IPAddr"]));
     }
 
     [Fact]
@@ -101,5 +102,20 @@ public class HostFileControllerTests
         Assert.Contains("127.0.0.1", HFC.IPListOfURL("localhost"));
         Assert.True(HFC.IsValidURL("localhost"));
         Assert.False(HFC.IsValidURL("no-such-host.invalid"));
+    }
+
+    [Fact]
+    public void ClearQUARIRIXEntriesRemovesWhatTheServiceWrites()
+    {
+        string FileName = Hosts("127.0.0.1 localhost", "1.2.3.4 a.example  # QUARIRIX 1", "1.2.3.4 www.a.example  # QUARIRIX", "5.6.7.8 5.6.7.8  # QUARIRIX");
+        HFC.LoadFile(FileName, -1);
+        HFC.SaveHostFile(true);
+        Assert.Equal(new[] { "127.0.0.1 localhost" }, File.ReadAllLines(FileName));
+        HFC.SaveHostFile(false);
+        Assert.Equal(4, File.ReadAllLines(FileName).Length);
+
+        HFC.ClearQUARIRIXEntries();
+        Assert.Equal(new[] { "127.0.0.1 localhost" }, File.ReadAllLines(FileName));
+        Assert.Equal(1, Rows);
     }
 }
