@@ -71,6 +71,24 @@ static class TestEnv
         }
     }
 
+    /// <summary>One adapter with two DNS servers, stored out of order, as NICManager.SaveDS writes it.</summary>
+    public static string NICXml(string FirstDNS = "8.8.8.8") => "<NICDS>"
+        + "<dtNICMaster><ID>a1</ID><Name>Wi-Fi</Name><Description>Card</Description><IsProtected>false</IsProtected><IsDNSAuto>true</IsDNSAuto></dtNICMaster>"
+        + "<dtNICDetail><ID>a1</ID><DNSIndex>2</DNSIndex><DNSValue>8.8.4.4</DNSValue></dtNICDetail>"
+        + "<dtNICDetail><ID>a1</ID><DNSIndex>1</DNSIndex><DNSValue>" + FirstDNS + "</DNSValue></dtNICDetail></NICDS>";
+
+    /// <summary>
+    /// The service's hosts file, SystemDirectory + \drivers\etc\hosts, is /drivers/etc/hosts under
+    /// Mono; Windows always has it, so a test through the service writes it first.
+    /// </summary>
+    public const string ServiceHosts = "/drivers/etc/hosts";
+
+    public static void ResetServiceHosts()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(ServiceHosts));
+        File.WriteAllLines(ServiceHosts, new[] { "# test hosts", "10.0.0.1 intranet.local" });
+    }
+
     /// <summary>Waits up to five seconds for a process that was not awaited to write its line.</summary>
     public static string WaitFor(string FileName, string Text)
     {

@@ -36,8 +36,8 @@ namespace WelvoFen
 		{
 			MachineName = OSTools.MachineName(true);
 			MachineUserName = OSTools.MachineUserName(false);
-			// Keeps only the drive, e.g. "C:\Windows\system32" gives "C:".
-			OSDriveLetter = System.Environment.SystemDirectory.Substring(0,2);
+			// The system's drive, e.g. "C:"; a run under Mono points SystemDrive at a folder of its own.
+			OSDriveLetter = System.Environment.GetEnvironmentVariable("SystemDrive");
 
 			// Replaces the field initializer, so the log and data folder follow the user name from
 			// OSTools rather than the profile of the account running the service.
@@ -131,7 +131,9 @@ namespace WelvoFen
 
 			NetTcpBinding binding2 = new NetTcpBinding();
 			m_svcHost.AddServiceEndpoint(typeof(global::WelvoFen.WCF.QUARIRIXService), binding2, TCPPath);
-			m_svcHost.AddServiceEndpoint(typeof(IMetadataExchange), MetadataExchangeBindings.CreateMexTcpBinding(), "mex");
+			// Mono's net.tcp has no port sharing, so there a second listener on the same port fails.
+			if (Type.GetType("Mono.Runtime") == null)
+				m_svcHost.AddServiceEndpoint(typeof(IMetadataExchange), MetadataExchangeBindings.CreateMexTcpBinding(), "mex");
 
 			// If this throws, OnStart fails and the service does not start.
 			m_svcHost.Open();

@@ -8,14 +8,10 @@ public class NICManagerTests
     readonly string Dir = TestEnv.NewDir();
     readonly NICManager NIC = new NICManager { wqLG = TestEnv.Log() };
 
-    /// <summary>One adapter with two DNS servers, stored out of order.</summary>
     string SavedNIC(string FirstDNS = "8.8.8.8")
     {
         string FileName = Path.Combine(Dir, "NIC.xml");
-        File.WriteAllText(FileName, "<NICDS>"
-            + "<dtNICMaster><ID>a1</ID><Name>Wi-Fi</Name><Description>Card</Description><IsProtected>false</IsProtected><IsDNSAuto>true</IsDNSAuto></dtNICMaster>"
-            + "<dtNICDetail><ID>a1</ID><DNSIndex>2</DNSIndex><DNSValue>8.8.4.4</DNSValue></dtNICDetail>"
-            + "<dtNICDetail><ID>a1</ID><DNSIndex>1</DNSIndex><DNSValue>" + FirstDNS + "</DNSValue></dtNICDetail></NICDS>");
+        File.WriteAllText(FileName, TestEnv.NICXml(FirstDNS));
         return FileName;
     }
 

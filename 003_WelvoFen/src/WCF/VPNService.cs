@@ -47,7 +47,7 @@ namespace WelvoFen.WCF
         private const string QUARIRIXPipeName2 = "QUARIRIXPipe2";
         #endregion 
         //
-        private string OSDriveLetter = Environment.SystemDirectory.Substring(0, 2);
+        private string OSDriveLetter = Environment.GetEnvironmentVariable("SystemDrive");
         private string AppDataFolder = "";                                          // will be set in the constructor below 
         public AdminTools.HostFileController HFC;
         private string MachineName = "";
@@ -90,6 +90,7 @@ namespace WelvoFen.WCF
             OSTools.LG = vADMIN.wqLG;
             SplitTunnelingController.LG = vADMIN.wqLG;
             STC.XMLFileNane = AppDataFolder + "\\IPList.xml";
+            XMLFileName = STC.XMLFileNane;
             STC.HostFileName = this.HostFileName;
 
             vADMIN.wqLG.WriteLog("STARTING WINDOWS SERVICE");
@@ -244,8 +245,8 @@ namespace WelvoFen.WCF
                 vADMIN?.wqLG.WriteLog("    '" + line + "'" + Environment.NewLine);
                 AdminTools.OSTools.RunCommand(line, false, 0);
                 //
-                HFC.Rec_Add(URL_1: URL, URL_2: URL, Comment: "# QUARIRIX", LineStr: URL + " " + URL + "  # QUARIRIX",
-                            FilterDuplicate: false, ActiveLine: true, PerformHostChanges: false);
+                HFC.Rec_Add(IPAddr: URL, URL: URL, Rem: "# QUARIRIX", RawLine: URL + " " + URL + "  # QUARIRIX",
+                            BlankLine: false, HaveIP: true, ViceVersa: false);
                 vADMIN?.wqLG.WriteLog("===============================================");
                 HFC.SaveHostFile(false);
                 vADMIN?.wqLG.WriteLog("==================== end ===========================");
@@ -305,7 +306,7 @@ namespace WelvoFen.WCF
             try
             {
                 HFC.RemoveByURL2(URL);
-                HFC.SaveHostFile(bReadFile: false);
+                HFC.SaveHostFile(false);
             }
             catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: RemoveURLFromHostFile(" + URL + "); " + ex.Message + ln + ln + ex.ToString() + ")"); }
             vADMIN?.wqLG.WriteLog("RemoveURLFromHostFile(): done");
@@ -330,7 +331,7 @@ namespace WelvoFen.WCF
             vADMIN?.wqLG.WriteLog("  ChangeURL(): start");
             vADMIN?.wqLG.WriteLog("  ----------------------");
             vADMIN?.wqLG.WriteLog("    RemoveByURL2(): " + URL_Old);
-            HFC?.RemoveByURL2(strURL: URL_Old);
+            HFC?.RemoveByURL2(URL_Old);
             vADMIN?.wqLG.WriteLog("    SaveHostFile():");
             HFC.SaveHostFile(false);
             vADMIN?.wqLG.WriteLog("    AddURLToHostFile(): " + URL_New);
