@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using AdminTools;
@@ -42,7 +43,16 @@ static class TestEnv
     }
 
     /// <summary>
-    /// Puts the device-tool stand-in where the code looks for RelPath beside the running program.
+    /// Starts a copy of sleep under Name, so the process can be found and ended by that name.
+    /// </summary>
+    public static Process StartSleeper(string Dir, string Name)
+    {
+        File.Copy("/bin/sleep", Path.Combine(Dir, Name));
+        return Process.Start(Path.Combine(Dir, Name), "60");
+    }
+
+    /// <summary>
+    /// Puts the TAP installer stand-in where the code looks for RelPath beside the running program.
     /// The test host's BaseDirectory has no trailing separator under Mono, and SystemTools joins it
     /// both with and without one, so both places get it.
     /// </summary>

@@ -1,8 +1,8 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using AdminTools;
 using DalriRenLibrary.Library.DalriRen;
 
 namespace DalriRenLibrary
@@ -31,14 +31,7 @@ namespace DalriRenLibrary
             {
                 string ToolPath = AppDomain.CurrentDomain.BaseDirectory + Tool;
                 if (!File.Exists(ToolPath)) continue;
-                Administrator.vADMIN?.wqLG.WriteLog("DelNIC_VPN(): " + ToolPath + " remove tap0901");
-                Process pStart = new Process();
-                pStart.StartInfo.FileName = ToolPath;
-                pStart.StartInfo.Arguments = "remove tap0901";
-                pStart.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                pStart.StartInfo.CreateNoWindow = true;
-                pStart.Start();
-                pStart.WaitForExit();
+                OSTools.RunCommand("\"" + ToolPath + "\" remove tap0901", true, 0);
                 return;
             }
             Administrator.vADMIN?.wqLG.WriteLog("DelNIC_VPN(): no device tool in Resources");

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using AdminTools;
@@ -17,12 +16,6 @@ public class SystemToolsTests
         string Old = Environment.CurrentDirectory;
         Environment.CurrentDirectory = Dir;
         try { Job(); } finally { Environment.CurrentDirectory = Old; }
-    }
-
-    Process StartCopyOfSleep(string Name)
-    {
-        File.Copy("/bin/sleep", Path.Combine(Dir, Name));
-        return Process.Start(Path.Combine(Dir, Name), "60");
     }
 
     [Fact]
@@ -54,13 +47,13 @@ public class SystemToolsTests
     public void KillsProcessesByName()
     {
         string Name = "killme" + new Random().Next(1000, 9999);
-        var First = StartCopyOfSleep(Name);
+        var First = TestEnv.StartSleeper(Dir, Name);
         InDir(() => Assert.False(ST.KillProcess_ByName(Name + "x")));
         Assert.False(First.HasExited);
         InDir(() => Assert.True(ST.KillProcess_ByName(Name)));
         Assert.True(First.WaitForExit(5000));
 
-        var Second = StartCopyOfSleep(Name + "b");
+        var Second = TestEnv.StartSleeper(Dir, Name + "b");
         ST.KillAllProcessByName(Name + "b");
         Assert.True(Second.WaitForExit(5000));
     }

@@ -62,8 +62,7 @@ public class AdministratorTests
     public void KillProcessEndsProcessesOfThatName()
     {
         string Name = "dalrikill" + new Random().Next(1000, 9999);
-        File.Copy("/bin/sleep", Path.Combine(Dir, Name));
-        var P = Process.Start(Path.Combine(Dir, Name), "60");
+        var P = TestEnv.StartSleeper(Dir, Name);
         Administrator.killProcess(Name);
         Assert.True(P.WaitForExit(5000));
     }
@@ -81,12 +80,10 @@ public class AdministratorTests
     {
         vpn.DelNIC_VPN();
         Assert.Empty(StubLines());
-        foreach (string Tool in TestEnv.PlaceDeviceTool("Resources/tapinstall.exe"))
-        {
-            vpn.DelNIC_VPN();
-            File.Delete(Tool);
-        }
-        Assert.Contains("tapinstall.exe remove tap0901", StubLines());
+        string[] Tools = TestEnv.PlaceDeviceTool("Resources/tapinstall.exe");
+        vpn.DelNIC_VPN();
+        foreach (string Tool in Tools) File.Delete(Tool);
+        Assert.EndsWith("Resources\\tapinstall.exe remove tap0901", Assert.Single(StubLines()));
     }
 
     [Fact]

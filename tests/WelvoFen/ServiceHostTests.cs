@@ -27,13 +27,15 @@ public class ServiceHostTests
         try
         {
             for (int i = 0; i < 60 && Record.Exception(() => Http().Status()) != null; i++) Thread.Sleep(500);
-            Assert.Equal("Connected", Http().Status());
-            Assert.Equal("Connected", Tcp().Status());
-            Assert.True(Http().Connect(new Server { id = 7, flag = "https://dalriren.com/flags/de.png" }));
-            Assert.True(Tcp().Disconnect());
-            Assert.Equal((true, 1, "ERR"), Http().IsURLAvailableInHost("intranet.local"));
-            Assert.Equal("10.0.0.1", Http().GetHostRec().Select("URL = 'intranet.local'")[0]["IPAddr"]);
-            Assert.True(Tcp().GetHFC_Object().IsURLAvailableInHost("intranet.local").found);
+            // One channel a binding: Mono's net.tcp can stall when a new session opens for each call.
+            QUARIRIXService HttpClient = Http(), TcpClient = Tcp();
+            Assert.Equal("Connected", HttpClient.Status());
+            Assert.Equal("Connected", TcpClient.Status());
+            Assert.True(HttpClient.Connect(new Server { id = 7, flag = "https://dalriren.com/flags/de.png" }));
+            Assert.True(TcpClient.Disconnect());
+            Assert.Equal((true, 1, "ERR"), HttpClient.IsURLAvailableInHost("intranet.local"));
+            Assert.Equal("10.0.0.1", HttpClient.GetHostRec().Select("URL = 'intranet.local'")[0]["IPAddr"]);
+            Assert.True(TcpClient.GetHFC_Object().IsURLAvailableInHost("intranet.local").found);
         }
         finally
         {

@@ -100,6 +100,10 @@ public class VPNServiceTests
         Service.opentcpudp();
         Service.openInternet();
         Assert.False(Service.iscloseInternet());
+        string Name = "svckill" + new Random().Next(1000, 9999);
+        var Sleeper = TestEnv.StartSleeper(TestEnv.NewDir(), Name);
+        Service.killProcess(Name);
+        Assert.True(Sleeper.WaitForExit(5000));
         Service.netsh("interface show interface");
         Service.shell("ipconfig /flushdns");
         string Lines = TestEnv.Text(Log);
