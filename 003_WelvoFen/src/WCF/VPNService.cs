@@ -381,7 +381,7 @@ namespace WelvoFen.WCF
         //
         public void LoadIPList()
         {
-            vADMIN.wqLG.WriteLog("SERVICE: SaveIPList");
+            vADMIN.wqLG.WriteLog("SERVICE: LoadIPList");
             try
             {
                 if (HFC == null) HFC_Ready();
@@ -398,7 +398,7 @@ namespace WelvoFen.WCF
                 if (HFC == null) HFC_Ready();
                 return HFC.mTBL.TBL;
             }
-            catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: closeInternet(); " + ex.Message + ln + ln + ex.ToString() + ")"); }
+            catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: GetHostRec(); " + ex.Message + ln + ln + ex.ToString() + ")"); }
             return null;
         }
         //
