@@ -52,9 +52,10 @@ static class TestEnv
     }
 
     /// <summary>
-    /// Puts the TAP installer stand-in where the code looks for RelPath beside the running program.
-    /// The test host's BaseDirectory has no trailing separator under Mono, and SystemTools joins it
-    /// both with and without one, so both places get it.
+    /// Puts the stand-in of RelPath's name (the TAP installer or the device tool) where the code
+    /// looks for RelPath beside the running program. The test host's BaseDirectory has no trailing
+    /// separator under Mono, and SystemTools joins it both with and without one, so both places get
+    /// it: the first is the join without one.
     /// </summary>
     public static string[] PlaceDeviceTool(string RelPath)
     {
@@ -63,7 +64,7 @@ static class TestEnv
         foreach (string Target in Targets)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Target));
-            File.Copy(Path.Combine(Base, "tap.exe"), Target, true);
+            File.Copy(Path.Combine(Base, Path.GetFileName(RelPath)), Target, true);
         }
         return Targets;
     }

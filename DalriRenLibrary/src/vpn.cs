@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using AdminTools;
 using DalriRenLibrary.Library.DalriRen;
 
 namespace DalriRenLibrary
@@ -29,9 +29,12 @@ namespace DalriRenLibrary
         {
             foreach (string Tool in new[] { "Resources\\tapinstall.exe", "Resources\\devcon.exe" })
             {
-                string ToolPath = AppDomain.CurrentDomain.BaseDirectory + Tool;
+                // Joined with or without a trailing separator: a service's base ends with one on
+                // Windows, not under mono-service.
+                string ToolPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Tool);
                 if (!File.Exists(ToolPath)) continue;
-                OSTools.RunCommand("\"" + ToolPath + "\" remove tap0901", true, 0);
+                Administrator.vADMIN?.wqLG.WriteLog("DelNIC_VPN(): " + ToolPath + " remove tap0901");
+                Process.Start(new ProcessStartInfo(ToolPath, "remove tap0901") { WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true }).WaitForExit();
                 return;
             }
             Administrator.vADMIN?.wqLG.WriteLog("DelNIC_VPN(): no device tool in Resources");

@@ -80,10 +80,12 @@ public class AdministratorTests
     {
         vpn.DelNIC_VPN();
         Assert.Empty(StubLines());
+        // Only where the base is joined with a separator: the test host's, like mono-service's, has none.
         string[] Tools = TestEnv.PlaceDeviceTool("Resources/tapinstall.exe");
+        File.Delete(Tools[0]);
         vpn.DelNIC_VPN();
-        foreach (string Tool in Tools) File.Delete(Tool);
-        Assert.EndsWith("Resources\\tapinstall.exe remove tap0901", Assert.Single(StubLines()));
+        File.Delete(Tools[1]);
+        Assert.Equal(new[] { "tapinstall.exe remove tap0901" }, StubLines());
     }
 
     [Fact]
