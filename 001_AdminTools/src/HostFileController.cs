@@ -126,7 +126,6 @@ namespace AdminTools
 
                 //*** Check FileSize
                 line = file.ReadLine();
-                TotLines = 1;
                 while (line != null)
                 {
                     TotLines++;
@@ -147,7 +146,6 @@ namespace AdminTools
                 StreamReader file2 = new StreamReader(FileName);
                 line = file2.ReadLine();
                 RawLineAdd(line);
-                TotLines = 1;
                 
                 while (line != null)
                 {

@@ -279,7 +279,6 @@ namespace AdminTools
             }
 
             string Msg = "";
-            int DNSIndex = 1;
             using (StreamWriter m = new StreamWriter(@FileName, true))
             {
                 m.WriteLine(":Loop");
@@ -287,6 +286,7 @@ namespace AdminTools
 
                 foreach (DataRow dr_NIC in this.dtNICMaster.Rows)
                 {
+                    int DNSIndex = 1;
                     Msg = string.Format("netsh interface ip delete dns name=\"{0}\" address=all", dr_NIC["Name"]); m.WriteLine(Msg);
                     foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NIC["ID"]), "DNSIndex"))
                     {
@@ -312,10 +312,10 @@ namespace AdminTools
 
         public void LogNIC(wqLog LG)
         {
-            int DNSInde = 1;
             LGnic = LG;
             foreach (DataRow dr_NICn in this.dtNICMaster.Rows)
             {
+                int DNSInde = 1;
                 LG.WriteLog("      NETWORK CARD LOG, Started");
                 LG.WriteLog(string.Format("        NIC: {0}", dr_NICn["Name"]));
                 foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NICn["ID"]), "DNSIndex"))
@@ -364,9 +364,9 @@ namespace AdminTools
         public bool DNS_CheckTen()
         {
             bool IsTen = false;
-            int DNSIndex = 1;
             foreach (DataRow dr_NIC in dtNICMaster.Rows)
             {
+                int DNSIndex = 1;
                 foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NIC["ID"]), "DNSIndex"))
                 {
                     if (dr["DNSValue"].ToString() == "10.8.8.8" && DNSIndex == 1)
@@ -387,9 +387,9 @@ namespace AdminTools
         public void DNS_UnProtect(bool WaitForExit)
         {
             string str;
-            int DNSIndex = 1;
             foreach (DataRow dr_NIC in dtNICMaster.Rows)
             {
+                int DNSIndex = 1;
                 str = string.Format("interface ip delete dns name=\"{0}\" address=all", dr_NIC["Name"]);
                 RunNETSH(str, WaitForExit);
                 foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NIC["ID"]), "DNSIndex"))

@@ -15,12 +15,13 @@ namespace AdminTools
         /// <summary>
         /// A private log writes LogFileName; otherwise the shared OSTools log is used where one is
         /// set. AppDataFolder is created, since the log and the saved lists are kept there.
+        /// PauseLogWriting sets wqLog.PAUSELOG, which pauses every log's writes unless ForceLog is set.
         /// </summary>
         public VPNAdmin(string LogFileName, bool UsePrivateLogFile, bool PauseLogWriting, string AppDataFolder)
         {
             Directory.CreateDirectory(AppDataFolder);
             wqLG = UsePrivateLogFile || OSTools.LG == null ? new wqLog(LogFileName, false) : OSTools.LG;
-            wqLG.PauseWriting = PauseLogWriting;
+            wqLog.PAUSELOG = PauseLogWriting;
             RegInfo = new RegistryInfo { LG = wqLG };
             NICmgr = new NICManager { wqLG = wqLG, LGnic = wqLG };
         }

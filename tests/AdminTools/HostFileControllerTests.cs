@@ -53,10 +53,13 @@ public class HostFileControllerTests
     }
 
     [Fact]
-    public void AFileOverTheLineLimitIsNotLoaded()
+    public void AFileOfTheLineLimitLoadsAndOneOverIsNot()
     {
-        Assert.True(HFC.LoadFile(Hosts("10.0.0.1 a", "10.0.0.2 b", "10.0.0.3 c"), 2) < 0);
+        string FileName = Hosts("10.0.0.1 a", "10.0.0.2 b", "10.0.0.3 c");
+        Assert.Equal(-3, HFC.LoadFile(FileName, 2));
         Assert.Equal(0, Rows);
+        Assert.Equal(3, HFC.LoadFile(FileName, 3));
+        Assert.Equal(3, Rows);
     }
 
     [Fact]

@@ -15,6 +15,17 @@ public class NICManagerTests
         return FileName;
     }
 
+    /// <summary>Wi-Fi and Ethernet 2, each with two DNS servers numbered from 1, as AddNIC saves them.</summary>
+    string TwoAdapters(string EthernetFirstDNS)
+    {
+        string Master(string ID, string Name) => "<dtNICMaster><ID>" + ID + "</ID><Name>" + Name + "</Name><Description>Card</Description><IsProtected>false</IsProtected><IsDNSAuto>true</IsDNSAuto></dtNICMaster>";
+        string Detail(string ID, int Index, string DNS) => "<dtNICDetail><ID>" + ID + "</ID><DNSIndex>" + Index + "</DNSIndex><DNSValue>" + DNS + "</DNSValue></dtNICDetail>";
+        string FileName = Path.Combine(Dir, "NIC2.xml");
+        File.WriteAllText(FileName, "<NICDS>" + Master("a1", "Wi-Fi") + Master("a2", "Ethernet 2")
+            + Detail("a1", 1, "192.0.2.53") + Detail("a1", 2, "198.51.100.53") + Detail("a2", 1, EthernetFirstDNS) + Detail("a2", 2, "203.0.113.2") + "</NICDS>");
+        return FileName;
+    }
+
     [Fact]
     public void ReadsThisMachinesAdaptersAndSavesThemForLater()
     {
@@ -63,6 +74,24 @@ public class NICManagerTests
             "netsh interface ip add dns name=\"Wi-Fi\" addr=8.8.8.8 index=1",
             "netsh interface ip add dns name=\"Wi-Fi\" addr=8.8.4.4 index=2",
             "Del \"" + UnProtect + "\"" }, File.ReadAllLines(UnProtect));
+    }
+
+    [Fact]
+    public void EachAdapterNumbersItsDnsServersFromOne()
+    {
+        NIC.LoadDS(TwoAdapters("203.0.113.1"));
+        string Bat = Path.Combine(Dir, "NIC.bat"), Log = TestEnv.StubLog();
+        var LG = TestEnv.Log();
+        NIC.Script_UnProtectDNS(Bat, true);
+        NIC.DNS_UnProtect(true);
+        NIC.LogNIC(LG);
+        Assert.Contains("netsh interface ip add dns name=\"Ethernet 2\" addr=203.0.113.2 index=2", File.ReadAllLines(Bat));
+        Assert.Contains("netsh.exe interface ip add dns name=Ethernet 2 addr=203.0.113.1 index=1", File.ReadAllLines(Log));
+        Assert.Contains("DNS-2: 203.0.113.2", TestEnv.Text(LG.LogFileName));
+
+        var Protected = new NICManager();
+        Protected.LoadDS(TwoAdapters("10.8.8.8"));
+        Assert.True(Protected.DNS_CheckTen());
     }
 
     [Fact]

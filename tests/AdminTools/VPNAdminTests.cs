@@ -30,6 +30,18 @@ public class VPNAdminTests
     }
 
     [Fact]
+    public void PauseLogWritingPausesTheLog()
+    {
+        try
+        {
+            var Admin = new VPNAdmin(Path.Combine(Dir, "paused.log"), true, true, Dir);
+            Admin.wqLG.WriteLog("paused");
+            Assert.False(File.Exists(Admin.wqLG.LogFileName));
+        }
+        finally { wqLog.PAUSELOG = false; }
+    }
+
+    [Fact]
     public void MissingRegistryValuesAreReported()
     {
         TestEnv.SetRegistry(null);
