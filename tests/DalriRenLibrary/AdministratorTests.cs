@@ -51,11 +51,14 @@ public class AdministratorTests
     }
 
     [Fact]
-    public void CommandsRunThroughNetshAndCmd()
+    public void CommandsRunThroughNetshAndTheirOwnProgram()
     {
+        string Tool = Path.Combine(Dir, "Program Files", "tapinstall.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(Tool));
+        File.Copy(Path.Combine(Here, "tapinstall.exe"), Tool);
         Administrator.netsh("interface show interface");
-        Administrator.shell("ipconfig /flushdns");
-        Assert.Equal(new[] { "netsh.exe interface show interface", "cmd.exe /c ipconfig /flushdns" }, StubLines());
+        Administrator.shell("\"" + Tool + "\" remove tap0901");
+        Assert.Equal(new[] { "netsh.exe interface show interface", "tapinstall.exe remove tap0901" }, StubLines());
     }
 
     [Fact]

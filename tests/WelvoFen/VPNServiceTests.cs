@@ -89,7 +89,7 @@ public class VPNServiceTests
     }
 
     [Fact]
-    public void FirewallKillSwitchAndCommandsReachNetshAndCmd()
+    public void FirewallKillSwitchAndCommandsReachTheirPrograms()
     {
         Service.closeInternet();
         Assert.True(Service.iscloseInternet());
@@ -105,11 +105,15 @@ public class VPNServiceTests
         Service.killProcess(Name);
         Assert.True(Sleeper.WaitForExit(5000));
         Service.netsh("interface show interface");
-        Service.shell("ipconfig /flushdns");
+        Service.netsh("wlan show interfaces");
+        Service.shell("tapinstall.exe remove tap0901");
         string Lines = TestEnv.Text(Log);
-        foreach (string Line in new[] { "blockinbound,blockoutbound", "name=DalriRen dir=out action=allow", "openvpn.exe", "name=DalriRen TCP dir=out action=block",
-            "delete rule name=DalriRen UDP", "blockinbound,allowoutbound", "netsh.exe interface show interface", "cmd.exe /c ipconfig /flushdns" })
+        foreach (string Line in new[] { "blockinbound,blockoutbound", "openvpn.exe", "name=DalriRen TCP dir=out action=block",
+            "delete rule name=DalriRen UDP", "blockinbound,allowoutbound", "netsh.exe interface show interface" })
             Assert.Contains(Line, Lines);
+        Assert.Single(Lines.Split('\n'), L => L.Contains("name=DalriRen dir=out action=allow"));
+        Assert.DoesNotContain("wlan", Lines);
+        Assert.Contains("tapinstall.exe remove tap0901", Lines.Split('\n'));
     }
 
     [Fact]

@@ -259,7 +259,7 @@ namespace WelvoFen.WCF
             if (IP_List == null) { vADMIN.wqLG.WriteLog("  Err: Invalid URL: " + URL); return null; }
             //
             // URL_Choice_1 is like facebook.com - the problem is: browsing that URL will take you to https://www.facebook.com
-            if (URL.Substring(0, 4) != "www.") { URL_Choice_1 = "www." + URL; }
+            if (!URL.StartsWith("www.")) { URL_Choice_1 = "www." + URL; }
             else { URL_Choice_1 = URL.Replace("www.", ""); }
             //
             vADMIN.wqLG.WriteLog("VPNService.AddURLToHostFile: " + URL);
@@ -303,15 +303,16 @@ namespace WelvoFen.WCF
             if (HFC == null) HFC_Ready();
             vADMIN?.wqLG.WriteLog("RemoveURLFromHostFile(): started");
             vADMIN?.wqLG.WriteLog("----------------------");
+            bool Removed = true;
             try
             {
                 HFC.RemoveByURL2(URL);
                 HFC.SaveHostFile(false);
             }
-            catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: RemoveURLFromHostFile(" + URL + "); " + ex.Message + ln + ln + ex.ToString() + ")"); }
+            catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: RemoveURLFromHostFile(" + URL + "); " + ex.Message + ln + ln + ex.ToString() + ")"); Removed = false; }
             vADMIN?.wqLG.WriteLog("RemoveURLFromHostFile(): done");
             vADMIN?.wqLG.WriteLog("----------------------");
-            return true;
+            return Removed;
         }
         //
         public bool IsValidURL(string URL)
@@ -426,7 +427,6 @@ namespace WelvoFen.WCF
                 DalriRenLibrary.Library.DalriRen.Administrator.allowdalriren();
             }
             catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: allowdalriren(); " + ex.Message + ln + ln + ex.ToString() + ")"); }
-            DalriRenLibrary.Library.DalriRen.Administrator.allowdalriren();
         }
 
         public void closeInternet()
@@ -474,6 +474,9 @@ namespace WelvoFen.WCF
         public void netsh(string command)
         {
             vADMIN.wqLG.WriteLog("SERVICE: netsh(" + command + ")");
+            // A client's command runs only in the contexts the service itself drives: the firewall and the adapters.
+            string Context = (command ?? "").Trim().Split(' ')[0].ToLowerInvariant();
+            if (Context != "advfirewall" && Context != "interface") { vADMIN.wqLG.WriteLog("SERVICE ERROR: netsh(" + command + "); context not allowed"); return; }
             try
             {
                 DalriRenLibrary.Library.DalriRen.Administrator.netsh(command);
@@ -486,14 +489,16 @@ namespace WelvoFen.WCF
             vADMIN?.wqLG.WriteLog("SERVICE: RegKeyWG()");
             try
             {
-                var _32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                var _32out = _32.OpenSubKey(@"SOFTWARE\", true).CreateSubKey("WireGuard");
-                _32out.SetValue("DangerousScriptExecution", 1);
+                using (var _32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var _32sw = _32.OpenSubKey(@"SOFTWARE\", true))
+                using (var _32out = _32sw.CreateSubKey("WireGuard"))
+                    _32out.SetValue("DangerousScriptExecution", 1);
 
                 //
-                var _64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                var _64out = _64.OpenSubKey(@"SOFTWARE\", true).CreateSubKey("WireGuard");
-                _64out.SetValue("DangerousScriptExecution", 1);
+                using (var _64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (var _64sw = _64.OpenSubKey(@"SOFTWARE\", true))
+                using (var _64out = _64sw.CreateSubKey("WireGuard"))
+                    _64out.SetValue("DangerousScriptExecution", 1);
             }
             catch (TimeoutException ex)
             {

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using AdminTools;
 
 namespace DalriRenLibrary.Library.DalriRen
@@ -20,9 +21,21 @@ namespace DalriRenLibrary.Library.DalriRen
             vADMIN.NICmgr.RunNETSH(command, true);
         }
 
+        /// <summary>
+        /// Starts the command's program itself, with no shell between: the first word, quoted where
+        /// it holds spaces, is the program and the rest its arguments, so the caller's text cannot
+        /// join a second command or redirect into a file. The call waits for the program to end.
+        /// </summary>
         public static void shell(string command)
         {
-            OSTools.RunCommand(command, true, 0);
+            string Command = command.Trim();
+            int End = Command.StartsWith("\"") ? Command.IndexOf('"', 1) + 1 : Command.IndexOf(' ');
+            if (End <= 0) End = Command.Length;
+            vADMIN.wqLG.WriteLog("shell " + Command);
+            using (Process P = Process.Start(new ProcessStartInfo(Command.Substring(0, End).Trim('"'), Command.Substring(End).Trim()) { UseShellExecute = false, CreateNoWindow = true }))
+            {
+                P.WaitForExit();
+            }
         }
 
         public static void killProcess(string processname)
