@@ -44,13 +44,13 @@ namespace UpdateUtility
                 wb.DownloadProgressChanged += new DownloadProgressChangedEventHandler(Wb_DownloadProgressChanged);
                 wb.DownloadFileCompleted += new AsyncCompletedEventHandler(Wb_DownloadFileCompleted);
 				ServicePointManager.Expect100Continue = true;
-				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Ssl3;
+				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 wb.DownloadFileAsync(new Uri(this.downloadurl), Path.Combine(DownloadPath, FileName));
                    
             } 
 			catch (Exception exception)
 			{
-				
+				this.LblStatus.Text = "Download failed: " + exception.Message;
 			}
 		} 
 		 
@@ -72,6 +72,12 @@ namespace UpdateUtility
 		{
 			try
 			{
+				// A failed or cancelled download leaves the installed version in place.
+				if (e.Error != null || e.Cancelled)
+				{
+					this.LblStatus.Text = "Download failed: " + (e.Error?.Message ?? "cancelled");
+					return;
+				}
 				this.PrgUpdating.Value = 100;
 				this.LblStatus.Text = "Successfully Downloaded Update.";
 				this.UpdateBuild();
@@ -122,9 +128,11 @@ namespace UpdateUtility
 		{
 			try
             {
-                string path = Path.Combine(DownloadPath, FileName) + " /q /norestart";
+                // The installer's path is quoted, so a space in it stays part of the path; cmd /c strips
+                // the outer pair of quotes around the whole line.
+                string path = "\"" + Path.Combine(DownloadPath, FileName) + "\" /q /norestart";
                 AppWinStyle windowstyle = AppWinStyle.Hide;
-                string commandfile = "cmd.exe /c" + path;
+                string commandfile = "cmd.exe /c \"" + path + "\"";
                 Interaction.Shell(commandfile, windowstyle, false, -1);
             }
             catch (Exception exception)
@@ -161,7 +169,7 @@ namespace UpdateUtility
                             };
                         p.BeginOutputReadLine();
 
-                        while (!isExited)
+                        if (!isExited)
                         {
                             
                             isExited = p.WaitForExit(maxMilliseconds);
