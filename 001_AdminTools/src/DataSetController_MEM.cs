@@ -119,9 +119,12 @@ namespace AdminTools
 
             DS.Tables.Clear();
 
+            foreach (System.Windows.Forms.BindingSource BS in LIST_BS.Values) { BS.Dispose(); }
+
             LIST_Relation.Clear();
             LIST_Table.Clear();
             LIST_Table_MEM.Clear();
+            LIST_BS.Clear();
             DS.Tables.Clear();
 
             LG.WriteLog("------------------------------");
@@ -190,8 +193,8 @@ namespace AdminTools
             System.Windows.Forms.BindingSource BS;
             DataTable DTA;
 
-            // Only tables in LIST_Table are handled. A binding source is expected under the same
-            // name: Table_Add creates one, but Table_MEM_Create does not.
+            // Only tables in LIST_Table are handled. Table_Add creates a binding source under the
+            // same name, but Table_MEM_Create does not, so BS may be null.
             if (!LIST_Table.Contains(TableName)) { return; }
 
             BS = (System.Windows.Forms.BindingSource)(LIST_BS[TableName]);
@@ -200,13 +203,14 @@ namespace AdminTools
 
             LIST_BS.Remove(TableName);
             LIST_Table.Remove(TableName);
+            LIST_Table_MEM.Remove(TableName);
 
             // DS.Tables.Remove still throws if a relation in DS uses this table, so Table_UnRelate
             // must run before this.
             DTA.Constraints.Clear();
             DS.Tables.Remove(TableName);
 
-            BS.Dispose();
+            BS?.Dispose();
 
             DTA.Rows.Clear();
             DTA.Dispose();
@@ -350,12 +354,18 @@ namespace AdminTools
             DS.Tables[ParentTable].Constraints.Clear();
 
             // The binding sources stay in LIST_BS but are detached, so they must be rebound before
-            // use. Both tables are expected to have one.
-            BS_Child.DataSource = null;
-            BS_Child.DataMember = null;
+            // use. A table made by Table_MEM_Create has none unless BS_Add gave it one.
+            if (BS_Child != null)
+            {
+                BS_Child.DataSource = null;
+                BS_Child.DataMember = null;
+            }
 
-            BS_Parent.DataSource = null;
-            BS_Parent.DataMember = null;
+            if (BS_Parent != null)
+            {
+                BS_Parent.DataSource = null;
+                BS_Parent.DataMember = null;
+            }
 
             return true;
         }

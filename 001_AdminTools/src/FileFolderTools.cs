@@ -107,8 +107,7 @@ namespace AdminTools
                 return true;
             }
             Folder_Empty(FolderName);
-            Folder_DeleteIfExists(FolderName);
-            return true;
+            return Folder_DeleteIfExists(FolderName);
         }
         //---------------------------
         public static bool Folder_DeleteIfExists(string FolderName)
@@ -146,14 +145,16 @@ namespace AdminTools
                     // is wrapped in quotes so paths with spaces stay one argument.
                     p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + FolderName + "\"");
                     // The exit code is not read, so a failed rmdir still returns true. Only a
-                    // failure to start the process reaches the catch below, and that also returns
-                    // true.
+                    // failure to start the process reaches the catch below, which returns false.
                     p3.WaitForExit();
+                    p3.Dispose();
                 }
                 catch (Exception ex)
                 {
+                    FileFolderErrMsg = ex.Message;
                     LG?.WriteLog("ERR, Folder_DeleteIfExists_Force: '" + FolderName + "': " + ex.Message);
                     OSTools.LogErrBugSnag("AdminTools\\AdminTools.cs", "I-7", "Unable to delete folder: "  + FolderName + " Folder_DeleteIfExists_Force", ex.Message, ex);
+                    return false;
                 }
             }else
             {
@@ -216,7 +217,8 @@ namespace AdminTools
                 LG?.WriteLog("ERR Folder_RemoveAttributes: " + ex.Message);
                 OSTools.LogErrBugSnag("AdminTools\\AdminTools.cs", "I-7", "Folder_RemoveAttributes(string FolderName, bool DeleteAlso)", ex.Message, ex);
             }
-            return FList;
+            // A copy, so a later call does not change the list a caller kept.
+            return new List<string>(FList);
         }
 
         //---------------------------
@@ -254,11 +256,12 @@ namespace AdminTools
                     }
                     try
                     {
-                        // A file that cannot be deleted is only written to the log. The method
-                        // still reports success.
+                        // A file that cannot be deleted is written to the log and the loop goes on;
+                        // the method then reports failure with its message.
                         fi.Delete();
                     }catch (Exception e)
                     {
+                        FileFolderErrMsg = e.Message;
                         LG?.WriteLog("    False: '" + e.Message + "'");
                     }
                 }
@@ -272,7 +275,7 @@ namespace AdminTools
             // With DeleteSubFolders false, the subfolders and their contents stay untouched.
             if (!DeleteSubFolders)          //---> Delete only files
             {
-                return true;
+                return FileFolderErrMsg == "";
             }
             try
             {
@@ -289,20 +292,22 @@ namespace AdminTools
                         // rmdir and waits for it to finish. Its result is not checked.
                         p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
                         p3.WaitForExit();
+                        p3.Dispose();
                     }
                     catch(System.IO.IOException ex)
                     {
                         System.Diagnostics.Process p3;
                         p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
                         p3.WaitForExit();
+                        p3.Dispose();
                         OSTools.LogErrBugSnag("AdminTools\\AdminTools.cs", "I-7", "Unable to delete " + di.FullName, ex.Message, ex);
                     }
                 }
-            }catch(Exception)
+            }catch(Exception ex)
             {
-
+                FileFolderErrMsg = ex.Message;
             }
-            return true;
+            return FileFolderErrMsg == "";
         }
 
 

@@ -112,7 +112,8 @@ namespace AdminTools
             string line;
             int TotLines = 0;
             // ForceAdd stays true for the whole load so that repeated host-file lines all become
-            // rows. It is reset after the catch, so it is cleared even when reading fails.
+            // rows. It is reset after the catch, so it is cleared even when reading fails, and
+            // before the early return for a file over the limit.
             ForceAdd = true;
             
             LG.WriteLog("  Reading Log File:(start) '" + FileName + "'");
@@ -139,6 +140,7 @@ namespace AdminTools
                 if (Limit > 0 && TotLines > Limit)
                 {
                     file.Close();
+                    ForceAdd = false;
                     return -TotLines;
                 }
                 
@@ -208,7 +210,7 @@ namespace AdminTools
                     if (M[0].Value.Length > 0)
                     {
                         IPAddr = M[0].Value;
-                        MMM = RawLineText.Replace(IPAddr, "").Trim();
+                        MMM = RawLineText.Substring(IPAddr.Length).Trim();
                         if (MMM.IndexOf("#") != -1)
                         {
                             URL = MMM.Substring(0, MMM.IndexOf("#")).Trim();
@@ -365,8 +367,7 @@ namespace AdminTools
         {
             LG?.WriteLog("=======================================================");
             
-            mTBL.TBL.Select("RawLine NOT LIKE '%WQ-%'");
-            foreach (DataRow dr in mTBL.TBL.Rows)
+            foreach (DataRow dr in mTBL.TBL.Select("RawLine NOT LIKE '%WQ-%'"))
             {
                 LG?.WriteLog(string.Format("{0}; {1}; {2}; {3}",
                     dr["LineNr"].ToString().PadLeft(5),
@@ -475,8 +476,9 @@ namespace AdminTools
                 }
                 file.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LG.WriteLog("  Err while loading host file: " + ex.Message);
             }
 
             // Logs the lines that produced no IP address.
@@ -533,6 +535,8 @@ namespace AdminTools
             {
                 R.Delete();
             }
+            // Rows that were already accepted are only marked deleted; accepting drops them too.
+            DT.AcceptChanges();
             
             if (File.Exists(FileNameFull)) File.Delete(FileNameFull);
 

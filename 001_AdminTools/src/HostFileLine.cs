@@ -60,9 +60,9 @@ namespace AdminTools
                         if (IPs.Count > 0 && IPs[0].Value.Length > 0)
                         {
                             IPAddr = IPs[0].Value;
-                            // Replace removes every copy of the address text, not just the leading
-                            // one, so a host name or remark containing it is altered too.
-                            Remainder = RawLineText.Replace(IPAddr,"").Trim();
+                            // Only the leading address is cut off, so a host name or remark that
+                            // contains the same text stays whole.
+                            Remainder = RawLineText.Substring(IPAddr.Length).Trim();
                             if (Remainder.IndexOf("#") != -1)
                             {
                                 DomainName = Remainder.Substring(0,Remainder.IndexOf("#")).Trim();

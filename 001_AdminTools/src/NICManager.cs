@@ -426,6 +426,7 @@ namespace AdminTools
                 if (WaitTime > 0)
                     Thread.Sleep(WaitTime);
             }
+            pStart.Dispose();
 
         }
         /// <summary>
@@ -448,6 +449,7 @@ namespace AdminTools
                 if (WaitTime > 0)
                     Thread.Sleep(WaitTime);
             }
+            pStart.Dispose();
         }
 
 

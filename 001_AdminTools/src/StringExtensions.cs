@@ -41,8 +41,8 @@ namespace AdminTools
             
             int len = input.Length;
             int pos = input.LastIndexOf(".");
-            // A point at index 0 counts as no decimal point, so ".5" returns an empty string.
-            if (pos > 0)
+            // A point at index 0 counts too, so ".5" returns "5".
+            if (pos >= 0)
             {
                 // For "12.345", len is 6 and pos is 2, so Min(2, 3) takes "34"; for "12." the
                 // length is 0 and the result is empty.
@@ -88,10 +88,9 @@ namespace AdminTools
         {
             if (String.IsNullOrWhiteSpace(input)) return String.Empty;
             var trimmedstring = input.Trim();
-            // The count is compared with the trimmed length, but the characters are taken from the
-            // untrimmed input, so leading spaces are included. For "  abc" with howMany 2 the
-            // result is two spaces. A negative count throws.
-            return howMany < trimmedstring.Length ? input.Substring(0, howMany) : trimmedstring;
+            // Both the check and the cut use the trimmed text, so "  abc" with howMany 2 gives "ab". A
+            // negative count throws.
+            return howMany < trimmedstring.Length ? trimmedstring.Substring(0, howMany) : trimmedstring;
         }
 
 

@@ -52,7 +52,7 @@ namespace AdminTools
         public SystemTools()
         {
             // Service and process names used by the parameterless helpers; StopAndDeleteServices,
-            // KillAllProcess and IsServiceExist() all act on these two values.
+            // KillAllProcess, IsServiceExist() and InstallService's retry act on these two values.
             _ServiceName = "WelvoFen";
             _ProcessName = "DalriRen";
         }
@@ -87,9 +87,8 @@ namespace AdminTools
         public bool KillProcess_ByName(string PrName)
         {
             var isKilled = false;
-            // The name is checked as a file path relative to the working directory, not as a
-            // process name; when no such file exists, nothing is killed and false is returned.
-            if (!File.Exists(PrName))
+            // When no process carries the name, nothing is killed and false is returned.
+            if (Process.GetProcessesByName(PrName).Length == 0)
             {
                 wqLG.WriteLog("KillProcess_ByName: " + PrName);
                 return false;
@@ -218,6 +217,7 @@ namespace AdminTools
                 }
                 wqLG.WriteLog("Stopping Service: " + ServiceName + ", Done");
             }
+            serviceController.Close();
             // There is always a one-second pause, even when the service was not running.
             System.Threading.Thread.Sleep(1000);
             StopLocalLOG = false;
@@ -231,11 +231,11 @@ namespace AdminTools
         public bool Service_Delete(string ServiceName)
         {
             StopLocalLOG = true;
-            // On this early return StopLocalLOG stays true, so later IsServiceExist calls skip
-            // their log line until another method resets it.
+            // Every exit path resets StopLocalLOG, as in Service_Stop.
             if (!IsServiceExist(ServiceName))
             {
                 wqLG.WriteLog("Service Not Found while Service_Delete: " + ServiceName);
+                StopLocalLOG = false;
                 return false;
             }
             StopLocalLOG = false;
@@ -266,10 +266,11 @@ namespace AdminTools
         public bool Service_UnInstall(string ServiceName)
         {
             StopLocalLOG = true;
-            // As in Service_Delete, an early return leaves StopLocalLOG set to true.
+            // As in Service_Delete, the early return resets StopLocalLOG.
             if (!IsServiceExist(ServiceName))
             {
                 wqLG.WriteLog("Service Not Found while Service_Delete: " + ServiceName);
+                StopLocalLOG = false;
                 return false;
             }
             StopLocalLOG = false;
@@ -280,9 +281,7 @@ namespace AdminTools
                 // An empty log path is given to the install context.
                 var context = new InstallContext("" , null);
                 serviceInstaller.Context = context;
-                // The existence check uses ServiceName, but the uninstall always targets the fixed
-                // name "WelvoFen", whatever was passed in.
-                serviceInstaller.ServiceName = "WelvoFen";
+                serviceInstaller.ServiceName = ServiceName;
                 serviceInstaller.Uninstall(null);
             }
             catch (Exception ex)
@@ -354,7 +353,7 @@ namespace AdminTools
         /// Install Service
         /// </summary>
         /// <param name="ExeFilename"></param>
-        public void InstallService(string ExeFilename)
+        public void InstallService(string ExeFilename, bool RetryOnce = true)
         {
             try
             {
@@ -368,11 +367,12 @@ namespace AdminTools
             }
             catch (Exception ex)
             {
-                // After a failure, the uninstall is passed the executable path as if it were a
-                // service name, and then the install is retried. Each retry that fails recurses
-                // again, with no limit on the depth.
-                UninstallService(ExeFilename);
-                InstallService(ExeFilename);
+                // Each failure is logged. After the first, the service of this name is uninstalled
+                // and the install is retried once.
+                wqLG.WriteLog("ERR: InstallService(" + ExeFilename + "): " + ex.Message);
+                if (!RetryOnce) return;
+                UninstallService(_ServiceName);
+                InstallService(ExeFilename, false);
             }
         }
 
@@ -609,9 +609,9 @@ namespace AdminTools
             catch (Exception)
             {
                 wqLG.WriteLog("ERR: Saving DalriRen file '" + FileName + "'");
+                return false;
             }
             wqLG.WriteLog("Saving DalriRen file '" + FileName + "', Done");
-            // True is returned even when the write failed; only the log shows the error.
             return true;
         }
 

@@ -266,6 +266,7 @@ namespace AdminTools
             TBL.PrimaryKey = null;
             TBL.Columns.Clear();
             TBL.Clear();
+            isPKSet = false;
         }
 
         /// <summary>

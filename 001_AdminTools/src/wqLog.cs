@@ -190,9 +190,9 @@ namespace AdminTools
                     return;
             dt2 = DateTime.Now;
             // The timestamp is built by hand. Day and month are padded to two digits and the year
-            // to four. The time is the first 12 characters of TimeOfDay, so 07:05:09.1234567 gives
-            // 07:05:09.123.
-            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString().Substring(0, 12);
+            // to four. The time is TimeOfDay to the millisecond, so 07:05:09.1234567 gives
+            // 07:05:09.123, and a whole second gives 07:05:09.000.
+            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
 
             WriteLogTXT(LogFileNameNEW, Msg);
         }
@@ -204,7 +204,7 @@ namespace AdminTools
                 if (PAUSELOG == true)
                     return;
             dt2 = DateTime.Now;
-            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString().Substring(0, 12);
+            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
             // DBFile writes nothing, and LogTextFileAndDB writes only the text file.
             switch (LogLoc)
             {
@@ -242,6 +242,8 @@ namespace AdminTools
         private void WriteLogTXT(string Message)
         {
             string msgN = "";
+            // "!`" clears this line's own copy, so another thread's line keeps the shared timestamp.
+            string TimeText = DateTimeText;
             if (ForceLog == false)
                 if (PAUSELOG == true)
                     return;
@@ -255,7 +257,7 @@ namespace AdminTools
                     // becomes _LeftSpace spaces, so with 27, "a`b" becomes "a", 27 spaces, "b".
                     if (Message.Contains("!`"))
                     {
-                        DateTimeText = "";
+                        TimeText = "";
                         Message = Message.Replace("!`", "");
                     }
 
@@ -265,6 +267,8 @@ namespace AdminTools
                     if (File.Exists(LogFileName) == false)
                     {
                         string dirname = Path.GetDirectoryName(LogFileName);
+                        // A bare file name lies in the working folder.
+                        if (dirname == "") dirname = ".";
                         try
                         {
                             if (Directory.Exists(dirname) == false)
@@ -322,13 +326,13 @@ namespace AdminTools
                                 // (1 + 10 + 1 + 12 + 3), so timed and untimed lines align.
                                 if (_PrintDateTime)
                                 {
-                                    if (DateTimeText == "")
+                                    if (TimeText == "")
                                     {
                                         msgN = Message;
                                     }
                                     else
                                     {
-                                        msgN = DateTimeText + " : " + Message;
+                                        msgN = TimeText + " : " + Message;
                                     }
                                 }
                                 else
@@ -385,6 +389,8 @@ namespace AdminTools
         private void WriteLogTXT(string LogFileNameNEW, string Message)
         {
             string msgN = "";
+            // "!`" clears this line's own copy, so another thread's line keeps the shared timestamp.
+            string TimeText = DateTimeText;
             if (ForceLog == false)
                 if (PAUSELOG == true)
                     return;
@@ -394,7 +400,7 @@ namespace AdminTools
                 {
                     if (Message.Contains("!`"))
                     {
-                        DateTimeText = "";
+                        TimeText = "";
                         Message = Message.Replace("!`", "");
                     }
 
@@ -402,6 +408,7 @@ namespace AdminTools
                     if (File.Exists(LogFileNameNEW) == false)
                     {
                         string dirname = Path.GetDirectoryName(LogFileNameNEW);
+                        if (dirname == "") dirname = ".";
                         try
                         {
                             if (Directory.Exists(dirname) == false)
@@ -454,13 +461,13 @@ namespace AdminTools
                             {
                                 if (_PrintDateTime)
                                 {
-                                    if (DateTimeText == "")
+                                    if (TimeText == "")
                                     {
                                         msgN = Message;
                                     }
                                     else
                                     {
-                                        msgN = DateTimeText + " : " + Message;
+                                        msgN = TimeText + " : " + Message;
                                     }
                                 }
                                 else

@@ -40,6 +40,11 @@ public class HostFileControllerTests
         HFC.ChangeURL("shop.example", "store.example");
         Assert.True(HFC.IsURLAvailableInHost("store.example").found);
         Assert.False(HFC.IsURLAvailableInHost("shop.example").found);
+
+        // ChangeURL accepted the rows, so a removal now only marks them deleted.
+        HFC.RemoveByURL("localhost");
+        HFC.PrintList();
+        Assert.Contains("; 10.0.0.2; store.example; ", TestEnv.Text(HostFileController.LG.LogFileName));
     }
 
     [Fact]
@@ -90,6 +95,7 @@ public class HostFileControllerTests
         HFC.RawLineAdd("10.0.0.2 keep.example  # QUARIRIX 2");
         HFC.RawLineAdd("10.0.0.3 other.example");
         HFC.RawLineAdd("10.0.0.4 also.example  # QUARIRIX 1");
+        HFC.ChangeURL("also.example", "also.example");
         HFC.SaveIPList(XML);
 
         var Loaded = new HostFileController();

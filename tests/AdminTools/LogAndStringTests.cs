@@ -51,6 +51,22 @@ public class LogAndStringTests
     }
 
     [Fact]
+    public void ABareFileNameLogsIntoTheWorkingFolder()
+    {
+        string Dir = TestEnv.NewDir(), Old = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Dir;
+        try
+        {
+            var Bare = new wqLog("bare.log", false);
+            Bare.WriteLog("first");
+            Bare.WriteLog("other.log", "second");
+        }
+        finally { Environment.CurrentDirectory = Old; }
+        Assert.EndsWith(" : first", File.ReadAllText(Path.Combine(Dir, "bare.log")).Trim());
+        Assert.EndsWith(" : second", File.ReadAllText(Path.Combine(Dir, "other.log")).Trim());
+    }
+
+    [Fact]
     public void ANewLogCanReplaceTheOldFile()
     {
         LG.WriteLog("old");
@@ -67,10 +83,10 @@ public class LogAndStringTests
         Assert.Equal("", ((string)null).Repeat(3));
         Assert.Throws<ArgumentOutOfRangeException>(() => "a".Repeat(-1));
         Assert.Equal("34", "12.345".wqAfterDecimal());
-        Assert.Equal("", ".5".wqAfterDecimal());
+        Assert.Equal("5", ".5".wqAfterDecimal());
         Assert.Equal("aXcd", "abcd".wqReplacePosChar('X', 1));
         Assert.Equal("*", "abcd".wqReplacePosChar('X', 4));
-        Assert.Equal("  ", "  abc".wqLeft(2));
+        Assert.Equal("ab", "  abc".wqLeft(2));
         Assert.Equal("abc", " abc ".wqLeft(5));
         Assert.Equal("cd", "  abcd ".wqRight(2));
         Assert.Equal("abc", "abcde".wqTrimRight(2));

@@ -41,6 +41,7 @@ public class SystemToolsTests
         Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(Path.Combine(Dir, "b.bin")));
         Assert.False(ST.Save_EmbedResource(null, "c.bin", Dir));
         Assert.False(File.Exists(Path.Combine(Dir, "c.bin")));
+        Assert.False(ST.Save_EmbedResource(new MemoryStream(new byte[] { 5 }), "d.bin", Path.Combine(Dir, "missing")));
     }
 
     [Fact]
@@ -48,9 +49,9 @@ public class SystemToolsTests
     {
         string Name = "killme" + new Random().Next(1000, 9999);
         var First = TestEnv.StartSleeper(Dir, Name);
-        InDir(() => Assert.False(ST.KillProcess_ByName(Name + "x")));
+        Assert.False(ST.KillProcess_ByName(Name + "x"));
         Assert.False(First.HasExited);
-        InDir(() => Assert.True(ST.KillProcess_ByName(Name)));
+        Assert.True(ST.KillProcess_ByName(Name));
         Assert.True(First.WaitForExit(5000));
 
         var Second = TestEnv.StartSleeper(Dir, Name + "b");
@@ -76,6 +77,14 @@ public class SystemToolsTests
         });
         Assert.Equal(new[] { "TargetPath=/opt/DalriRen.exe", "Description=Shortcut for DalriRen" }, File.ReadAllLines(Path.Combine(Dir, "Desk.lnk")));
         Assert.Contains("TargetPath=/opt/DalriRen.exe", File.ReadAllText(Path.Combine(Dir, "Programs", "Menu.lnk")));
+    }
+
+    [Fact]
+    public void AFailedServiceInstallIsRetriedOnce()
+    {
+        ST.InstallService(Path.Combine(Dir, "WelvoFen.exe"));
+        Assert.Equal(2, File.ReadAllLines(ST.wqLG.LogFileName).Count(L => L.Contains("ERR: InstallService")));
+        Assert.Contains("uninstall service: WelvoFen,", TestEnv.Text(ST.wqLG.LogFileName));
     }
 
     [Fact]

@@ -112,5 +112,24 @@ public class TableToolsTests
         Assert.False(SDS.DS.Tables.Contains("Plain"));
         SDS.Dispose();
         Assert.Empty(SDS.DS.Tables);
+        Assert.Null(SDS.Get_BindingSource("Kid"));
+    }
+
+    [Fact]
+    public void MemTablesWithoutBindingSourcesUnrelateAndAreRemoved()
+    {
+        var SDS = new DataSetController_MEM("Shop", TestEnv.Log());
+        foreach (string Name in new[] { "Parent", "Kid" })
+        {
+            SDS.Table_MEM_Create(Name);
+            SDS.Field_AddEdit(Name, "Id", 5, 0, Table_MEM.DataBaseFieldTypes.dbf_Int32);
+            SDS.Field_SetPrimaryKey(Name, "Id");
+        }
+        Assert.True(SDS.Table_Relate("Parent", "Kid"));
+        Assert.True(SDS.Table_UnRelate("Parent", "Kid"));
+        SDS.Table_Remove("Kid");
+        Assert.False(SDS.DS.Tables.Contains("Kid"));
+        Assert.Null(SDS.GetTableObj("Kid"));
+        SDS.Dispose();
     }
 }
