@@ -13,8 +13,10 @@ namespace Launch
                 // already ends with a separator.
                 Process.Start(AppDomain.CurrentDomain.BaseDirectory + "DalriRen.exe");
             }
-            catch
+            catch (Exception ex)
             {
+                Console.Error.WriteLine("DalriRen.exe: " + ex.Message);
+                Environment.ExitCode = 1;
             }
         }
     }
