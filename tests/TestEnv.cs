@@ -30,6 +30,14 @@ static class TestEnv
         return Dir;
     }
 
+    /// <summary>Runs Job with Dir as the working folder, where the tools put bare file names.</summary>
+    public static void InDir(string Dir, Action Job)
+    {
+        string Old = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Dir;
+        try { Job(); } finally { Environment.CurrentDirectory = Old; }
+    }
+
     public static wqLog Log() => new wqLog(Path.Combine(NewDir(), "test.log"), false);
 
     public static string Text(string FileName) => File.Exists(FileName) ? File.ReadAllText(FileName) : "";

@@ -53,15 +53,13 @@ public class LogAndStringTests
     [Fact]
     public void ABareFileNameLogsIntoTheWorkingFolder()
     {
-        string Dir = TestEnv.NewDir(), Old = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = Dir;
-        try
+        string Dir = TestEnv.NewDir();
+        TestEnv.InDir(Dir, () =>
         {
             var Bare = new wqLog("bare.log", false);
             Bare.WriteLog("first");
             Bare.WriteLog("other.log", "second");
-        }
-        finally { Environment.CurrentDirectory = Old; }
+        });
         Assert.EndsWith(" : first", File.ReadAllText(Path.Combine(Dir, "bare.log")).Trim());
         Assert.EndsWith(" : second", File.ReadAllText(Path.Combine(Dir, "other.log")).Trim());
     }

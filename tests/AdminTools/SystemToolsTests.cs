@@ -10,14 +10,6 @@ public class SystemToolsTests
     readonly string Dir = TestEnv.NewDir();
     readonly SystemTools ST = new SystemTools { wqLG = TestEnv.Log() };
 
-    /// <summary>Runs Job with this test's folder as the working folder, as the tools expect.</summary>
-    void InDir(Action Job)
-    {
-        string Old = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = Dir;
-        try { Job(); } finally { Environment.CurrentDirectory = Old; }
-    }
-
     [Fact]
     public void ListsTheResourceFilesThatAreMissing()
     {
@@ -70,7 +62,7 @@ public class SystemToolsTests
 
         // Mono has no desktop or start menu folder, so the shortcuts land under the working folder.
         Directory.CreateDirectory(Path.Combine(Dir, "Programs"));
-        InDir(() =>
+        TestEnv.InDir(Dir, () =>
         {
             ST.appShortcutToDesktop("Desk", "/opt/DalriRen.exe");
             ST.startMenuShortCut("Menu", "/opt/DalriRen.exe");
