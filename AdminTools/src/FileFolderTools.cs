@@ -140,14 +140,13 @@ namespace AdminTools
             {
                 try
                 {
-                    System.Diagnostics.Process p3;
                     // The shell's rmdir /s /q removes the whole tree without prompting. The name
                     // is wrapped in quotes so paths with spaces stay one argument.
-                    p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + FolderName + "\"");
+                    System.Diagnostics.Process Rmdir = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + FolderName + "\"");
                     // The exit code is not read, so a failed rmdir still returns true. Only a
                     // failure to start the process reaches the catch below, which returns false.
-                    p3.WaitForExit();
-                    p3.Dispose();
+                    Rmdir.WaitForExit();
+                    Rmdir.Dispose();
                 }
                 catch (Exception ex)
                 {
@@ -287,19 +286,17 @@ namespace AdminTools
                     catch (UnauthorizedAccessException ex)
                     {
                         OSTools.LogErrBugSnag("AdminTools\\AdminTools.cs", "I-7", "Unable to delete " + di.FullName, ex.Message, ex);
-                        System.Diagnostics.Process p3;
                         // If the managed recursive delete is refused, it falls back to the shell's
                         // rmdir and waits for it to finish. Its result is not checked.
-                        p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
-                        p3.WaitForExit();
-                        p3.Dispose();
+                        System.Diagnostics.Process Rmdir = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
+                        Rmdir.WaitForExit();
+                        Rmdir.Dispose();
                     }
                     catch(System.IO.IOException ex)
                     {
-                        System.Diagnostics.Process p3;
-                        p3 = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
-                        p3.WaitForExit();
-                        p3.Dispose();
+                        System.Diagnostics.Process Rmdir = System.Diagnostics.Process.Start("cmd.exe", "/c rmdir /s/q \"" + di.FullName + "\"");
+                        Rmdir.WaitForExit();
+                        Rmdir.Dispose();
                         OSTools.LogErrBugSnag("AdminTools\\AdminTools.cs", "I-7", "Unable to delete " + di.FullName, ex.Message, ex);
                     }
                 }

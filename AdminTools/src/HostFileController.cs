@@ -202,7 +202,7 @@ namespace AdminTools
                 // are still stored with an empty IPAddr, and their RawLine is kept so they can be
                 // saved back unchanged.
                 Regex RegexIp = new Regex(@"^(?:[0-9]{1,3}\.){3}[0-9]{1,3}\b");
-                string MMM;
+                string Remainder;
 
                 MatchCollection M = RegexIp.Matches(RawLineText);
                 if (M.Count > 0)
@@ -210,15 +210,15 @@ namespace AdminTools
                     if (M[0].Value.Length > 0)
                     {
                         IPAddr = M[0].Value;
-                        MMM = RawLineText.Substring(IPAddr.Length).Trim();
-                        if (MMM.IndexOf("#") != -1)
+                        Remainder = RawLineText.Substring(IPAddr.Length).Trim();
+                        if (Remainder.IndexOf("#") != -1)
                         {
-                            URL = MMM.Substring(0, MMM.IndexOf("#")).Trim();
-                            Rem = MMM.Substring(MMM.IndexOf("#"), MMM.Length - MMM.IndexOf("#"));
+                            URL = Remainder.Substring(0, Remainder.IndexOf("#")).Trim();
+                            Rem = Remainder.Substring(Remainder.IndexOf("#"), Remainder.Length - Remainder.IndexOf("#"));
                         }
                         else
                         {
-                            URL = MMM;
+                            URL = Remainder;
                             Rem = "";
                         }
                         HaveIP = true;
@@ -307,11 +307,11 @@ namespace AdminTools
             LG.WriteLog(string.Format("IsURLAvailableInHost(class): {0} / {1}: '{2}'; URL: '{3}'",
                 DR.Length, mTBL.TBL.Rows.Count, Search, URL));
             LG.WriteLog("   -------------");
-            int xx = 1;
+            int Nr = 1;
             foreach (DataRow R in DR)
             {
-                LG.WriteLog(string.Format("   {0}: {1}; {2}; {3}", xx, R["LineNr"], R["IPAddr"], R["URL"]));
-                xx++;
+                LG.WriteLog(string.Format("   {0}: {1}; {2}; {3}", Nr, R["LineNr"], R["IPAddr"], R["URL"]));
+                Nr++;
             }
             LG.WriteLog("   -------------");
             // "ERR" means the name is already present, and "OK" means it is free.

@@ -313,15 +313,15 @@ namespace AdminTools
         public void LogNIC(wqLog LG)
         {
             LGnic = LG;
-            foreach (DataRow dr_NICn in this.dtNICMaster.Rows)
+            foreach (DataRow dr_NIC in this.dtNICMaster.Rows)
             {
-                int DNSInde = 1;
+                int DNSIndex = 1;
                 LG.WriteLog("      NETWORK CARD LOG, Started");
-                LG.WriteLog(string.Format("        NIC: {0}", dr_NICn["Name"]));
-                foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NICn["ID"]), "DNSIndex"))
+                LG.WriteLog(string.Format("        NIC: {0}", dr_NIC["Name"]));
+                foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NIC["ID"]), "DNSIndex"))
                 {
-                    LG.WriteLog(string.Format("          DNS-{0}: {1}", DNSInde, dr["DNSValue"]));
-                    DNSInde += 1;
+                    LG.WriteLog(string.Format("          DNS-{0}: {1}", DNSIndex, dr["DNSValue"]));
+                    DNSIndex += 1;
                 }
                 LG.WriteLog("      NETWORK CARD LOG, END");
             }

@@ -6,18 +6,18 @@ namespace AdminTools
 {
     /// <summary>
     /// The saved list of URLs that go around the tunnel, and their "# QUARIRIX" entries in the hosts
-    /// file. The list is FileFolderTools.LIST_URLs and is kept in XMLFileNane in the SaveIPList form,
+    /// file. The list is FileFolderTools.LIST_URLs and is kept in XMLFileName in the SaveIPList form,
     /// one "# QUARIRIX 1" row a URL.
     /// </summary>
     public class SplitTunnelingController
     {
         public static wqLog LG;
-        public string XMLFileNane;
+        public string XMLFileName;
         public string HostFileName;
 
         public SplitTunnelingController(string XMLFileName)
         {
-            XMLFileNane = XMLFileName;
+            this.XMLFileName = XMLFileName;
         }
 
         private HostFileController NewHFC()
@@ -32,13 +32,13 @@ namespace AdminTools
         public void LoadSavedURLs()
         {
             HostFileController HFC = NewHFC();
-            HFC.LoadIPList(XMLFileNane);
+            HFC.LoadIPList(XMLFileName);
             FileFolderTools.LIST_URLs = new Hashtable();
             foreach (DataRow R in HFC.GetHostRec().Rows)
             {
                 FileFolderTools.LIST_URLs[R["URL"].ToString()] = R["URL"].ToString();
             }
-            LG.WriteLog(string.Format("LoadSavedURLs(): {0} URLs from '{1}'", FileFolderTools.LIST_URLs.Count, XMLFileNane));
+            LG.WriteLog(string.Format("LoadSavedURLs(): {0} URLs from '{1}'", FileFolderTools.LIST_URLs.Count, XMLFileName));
         }
 
         public void URL_Add(string URL)
@@ -62,7 +62,7 @@ namespace AdminTools
             {
                 HFC.Rec_Add("0.0.0.0", URL, "# QUARIRIX 1", "", false, true, false);
             }
-            HFC.SaveIPList(XMLFileNane);
+            HFC.SaveIPList(XMLFileName);
         }
 
         /// <summary>

@@ -559,16 +559,16 @@ namespace AdminTools
         /// <summary>
         /// Dumps all the files from the assembly
         /// </summary>
-        /// <param name="StreameName">Name of the stream.</param>
+        /// <param name="ResourceStream">The stream to save.</param>
         /// <param name="FileName">Name of the file.</param>
         /// <param name="SavePath">The save path.</param>
         /// <returns></returns>
-        public bool Save_EmbedResource(Stream StreameName, string FileName, string SavePath)
+        public bool Save_EmbedResource(Stream ResourceStream, string FileName, string SavePath)
         {
-            wqLG.WriteLog(String.Format("Save_EmbedResource(): {0}, {1}, {2}", StreameName, FileName, SavePath));
+            wqLG.WriteLog(String.Format("Save_EmbedResource(): {0}, {1}, {2}", ResourceStream, FileName, SavePath));
             // A null stream is what GetManifestResourceStream returns for an unknown resource
             // name, so it is treated as "resource not embedded".
-            if (StreameName == null)
+            if (ResourceStream == null)
             {
                 wqLG.WriteLog("Embed file not found: " + FileName);
                 return false;
@@ -594,17 +594,17 @@ namespace AdminTools
             {
                 using (FileStream fileToSave = new FileStream(sv, FileMode.Create))
                 {
-                    while (StreameName.Position < StreameName.Length)
+                    while (ResourceStream.Position < ResourceStream.Length)
                     {
                         // The whole stream is read in one buffer of its full length, so the stream
                         // must be seekable and smaller than 2 GB for the int cast. A Read that
                         // returns fewer bytes than asked would still write the full buffer.
-                        byte[] buffer = new byte[StreameName.Length];
-                        StreameName.Read(buffer, 0, (int)StreameName.Length);
-                        fileToSave.Write(buffer, 0, (int)StreameName.Length);
+                        byte[] buffer = new byte[ResourceStream.Length];
+                        ResourceStream.Read(buffer, 0, (int)ResourceStream.Length);
+                        fileToSave.Write(buffer, 0, (int)ResourceStream.Length);
                     }
                 }
-                StreameName.Close();
+                ResourceStream.Close();
             }
             catch (Exception)
             {

@@ -89,8 +89,8 @@ namespace WelvoFen.WCF
             DalriRenLibrary.Library.DalriRen.Administrator.vADMIN = vADMIN;
             OSTools.LG = vADMIN.wqLG;
             SplitTunnelingController.LG = vADMIN.wqLG;
-            STC.XMLFileNane = AppDataFolder + "\\IPList.xml";
-            XMLFileName = STC.XMLFileNane;
+            STC.XMLFileName = AppDataFolder + "\\IPList.xml";
+            XMLFileName = STC.XMLFileName;
             STC.HostFileName = this.HostFileName;
 
             vADMIN.wqLG.WriteLog("STARTING WINDOWS SERVICE");
@@ -292,8 +292,8 @@ namespace WelvoFen.WCF
         private bool IsURL_IP(string URL)
         {
             vADMIN.wqLG.WriteLog("SERVICE: IsURL_IP: '" + URL + "'");
-            if (IPAddress.TryParse(URL, out IPAddress _9dotsOut))
-            { if (_9dotsOut.AddressFamily == AddressFamily.InterNetwork) { return true; } }
+            if (IPAddress.TryParse(URL, out IPAddress Address))
+            { if (Address.AddressFamily == AddressFamily.InterNetwork) { return true; } }
             return false;
         }
         //
