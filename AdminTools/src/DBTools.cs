@@ -119,9 +119,8 @@ namespace AdminTools
         public static void SetPrimaryKey(System.Data.DataTable DT, string [] PKFieldList)
         {
             System.Data.DataColumn[] TempArray = new System.Data.DataColumn[1];
-            int i = 0;
             Array.Resize<System.Data.DataColumn>(ref TempArray, PKFieldList.Length);
-            i = 0;
+            int i = 0;
             foreach (string s in PKFieldList)
             {
                 // An unknown name puts a null into the key array, and assigning PrimaryKey then

@@ -122,8 +122,6 @@ namespace AdminTools
             try
             {
                 StreamReader file = new StreamReader(FileName);
-                HostFileLine HFL = new HostFileLine();
-                HFL.LineNr = TotLines;
 
                 //*** Check FileSize
                 line = file.ReadLine();
@@ -139,7 +137,6 @@ namespace AdminTools
                 // comes back negated and no rows are added.
                 if (Limit > 0 && TotLines > Limit)
                 {
-                    file.Close();
                     ForceAdd = false;
                     return -TotLines;
                 }
@@ -493,7 +490,7 @@ namespace AdminTools
         {
             IPHostEntry entry = Dns.Resolve(URL);
             IPAddress[] addrs = entry.AddressList;
-            int count = entry.AddressList.Count();
+            int count = addrs.Length;
             string[] Addr = new string[count];
             for (int i = 0; i < count; i++)
             {

@@ -116,7 +116,7 @@ namespace AdminTools
                     // Adapters with an IPv4 interface index of 1 or less are skipped. An adapter
                     // without IPv4 makes this line throw. The catch below logs it and moves on, so
                     // one unreadable adapter does not stop the others.
-                    if (Adapter.GetIPProperties().GetIPv4Properties().Index > 1)
+                    if (IPProps.GetIPv4Properties().Index > 1)
                     {
                         AddRec_Master(Adapter.Id, Adapter.Name, Adapter.Description, false, isDNSAuto(Adapter.Id));
                         wqLG.WriteLog("  " + Adapter.Name + "; " + Adapter.Description);
@@ -290,15 +290,7 @@ namespace AdminTools
                     Msg = string.Format("netsh interface ip delete dns name=\"{0}\" address=all", dr_NIC["Name"]); m.WriteLine(Msg);
                     foreach (DataRow dr in this.dtNICDetail.Select(string.Format("ID = '{0}'", dr_NIC["ID"]), "DNSIndex"))
                     {
-                        if (DNSIndex == 1)
-                        {
-                            Msg = string.Format("netsh interface ip add dns name=\"{0}\" addr={1} index={2}", dr_NIC["Name"], dr["DNSValue"], DNSIndex);
-                        }
-                        else
-                        {
-                            Msg = string.Format("netsh interface ip add dns name=\"{0}\" addr={1} index={2}", dr_NIC["Name"], dr["DNSValue"], DNSIndex);
-                        }
-
+                        Msg = string.Format("netsh interface ip add dns name=\"{0}\" addr={1} index={2}", dr_NIC["Name"], dr["DNSValue"], DNSIndex);
                         m.WriteLine(Msg); DNSIndex += 1;
                     }
                 }
@@ -515,15 +507,15 @@ namespace AdminTools
         }
         private void CreateTableStructure()
         {
-            dtNICMaster.Columns.Add(new DataColumn("ID", Type.GetType("System.String")));  //---PRIMARY KEY---
-            this.dtNICMaster.Columns.Add(new DataColumn("Name", Type.GetType("System.String")));
-            this.dtNICMaster.Columns.Add(new DataColumn("Description", Type.GetType("System.String")));
-            this.dtNICMaster.Columns.Add(new DataColumn("IsProtected", Type.GetType("System.Boolean")));
-            this.dtNICMaster.Columns.Add(new DataColumn("IsDNSAuto", Type.GetType("System.Boolean")));
+            dtNICMaster.Columns.Add(new DataColumn("ID", typeof(System.String)));  //---PRIMARY KEY---
+            this.dtNICMaster.Columns.Add(new DataColumn("Name", typeof(System.String)));
+            this.dtNICMaster.Columns.Add(new DataColumn("Description", typeof(System.String)));
+            this.dtNICMaster.Columns.Add(new DataColumn("IsProtected", typeof(System.Boolean)));
+            this.dtNICMaster.Columns.Add(new DataColumn("IsDNSAuto", typeof(System.Boolean)));
             SetPrimaryKey(this.dtNICMaster, "ID");
-            dtNICDetail.Columns.Add(new DataColumn("ID", Type.GetType("System.String")));  //---PRIMARY KEY---
-            this.dtNICDetail.Columns.Add(new DataColumn("DNSIndex", Type.GetType("System.Int32")));  //---PRIMARY KEY---
-            this.dtNICDetail.Columns.Add(new DataColumn("DNSValue", Type.GetType("System.String")));
+            dtNICDetail.Columns.Add(new DataColumn("ID", typeof(System.String)));  //---PRIMARY KEY---
+            this.dtNICDetail.Columns.Add(new DataColumn("DNSIndex", typeof(System.Int32)));  //---PRIMARY KEY---
+            this.dtNICDetail.Columns.Add(new DataColumn("DNSValue", typeof(System.String)));
             SetPrimaryKey(this.dtNICDetail, new string[] { "ID", "DNSIndex" });
         }
 

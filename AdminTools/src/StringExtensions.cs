@@ -58,15 +58,14 @@ namespace AdminTools
         /// </summary>
         public static string wqReplacePosChar(this string input, char Chr, int Pos)
         {
-            string strRight = null;
             string ReplaceIt = ".";
             try
             {
                 string strLeft = input.Substring(0, Pos);
-                // This start index works out to Pos + 1, so the character at Pos is dropped and
-                // replaced by Chr. For "abcd", Pos 1, 'X' the result is "aXcd".
-                strRight = input.Substring(input.Length - (input.Length - Pos - 1));
-                ReplaceIt = $"{strLeft.ToString()}{Chr.ToString()}{strRight.ToString()}";
+                // The character at Pos is dropped and replaced by Chr. For "abcd", Pos 1, 'X' the
+                // result is "aXcd".
+                string strRight = input.Substring(Pos + 1);
+                ReplaceIt = $"{strLeft}{Chr}{strRight}";
             }
             catch
             {
@@ -146,10 +145,8 @@ namespace AdminTools
         /// </returns>
         public static bool IsInt32_WQ(this string Str)
         {
-            int n = -2;
-            // TryParse returns false for null and uses the current culture; the initial value of n
-            // is always overwritten by the out parameter.
-            return Int32.TryParse(Str, out n);
+            // TryParse returns false for null and uses the current culture.
+            return Int32.TryParse(Str, out _);
         }
 
         /// <summary>
@@ -161,8 +158,7 @@ namespace AdminTools
         /// </returns>
         public static bool IsInt64_WQ(this string Str)
         {
-            long n = -2;
-            return Int64.TryParse(Str, out n);
+            return Int64.TryParse(Str, out _);
         }
 
 
@@ -175,10 +171,9 @@ namespace AdminTools
         /// </returns>
         public static bool IsDouble_WQ(this string Str)
         {
-            double n = 2.0;
             // Parsing follows the current culture's decimal and group separators, so the same text
             // can pass on one machine and fail on another.
-            return Double.TryParse(Str, out n);
+            return Double.TryParse(Str, out _);
         }
 
 
@@ -191,8 +186,7 @@ namespace AdminTools
         /// </returns>
         public static bool IsFloat_WQ(this string Str)
         {
-            float n = 2.0f;
-            return float.TryParse(Str, out n);
+            return float.TryParse(Str, out _);
         }
 
         /// <summary>
@@ -204,8 +198,7 @@ namespace AdminTools
         /// </returns>
         public static bool IsDecimal_WQ(this string Str)
         {
-            decimal n = 2m;
-            return decimal.TryParse(Str, out n);
+            return decimal.TryParse(Str, out _);
         }
 
         /// <summary>
@@ -217,9 +210,8 @@ namespace AdminTools
         /// </returns>
         public static bool IsDateTime_WQ(this string Str)
         {
-            DateTime n;
             // Accepted date formats depend on the current culture.
-            return DateTime.TryParse(Str, out n);
+            return DateTime.TryParse(Str, out _);
         }
         #endregion "Helps" //--------------------------------------------
     } //END Class

@@ -7,7 +7,6 @@ using System.Threading;
 using IWshRuntimeLibrary;
 using System.Configuration.Install;
 using Microsoft.Win32;
-using System.Reflection;
 using System.Windows.Forms;
 using System.IO;
 using System.Linq;
@@ -478,7 +477,7 @@ namespace AdminTools
                 // installer's exit code is not checked.
                 proc.WaitForExit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "ERR";
             }
@@ -498,7 +497,6 @@ namespace AdminTools
                 // Values under HKCU Run are started at logon of the current user only. OpenSubKey
                 // returns null if the key is missing, and any error here is silently ignored.
                 var rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                var executblePath = Assembly.GetExecutingAssembly();
                 // Writing with an existing name replaces that value, so repeated calls keep a
                 // single entry.
                 rk.SetValue(name, path);

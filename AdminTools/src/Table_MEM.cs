@@ -182,11 +182,10 @@ namespace AdminTools
         /// <param name="FieldType">Type of the field.</param>
         public void Field_AddEdit(string FieldName, string DisplayName, int Width, int DecWidth, int GridWidth, ROE ROEditable, bool Show, int DisplayOrder, DataBaseFieldTypes FieldType)
         {
-            DataRow[] dr = null;
             // The field name is placed inside quotes in a Select filter, so a name that contains
             // an apostrophe breaks the expression.
-            dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
-            bool AllowEdit = (ROEditable == ROE.Editable ? true : false);
+            DataRow[] dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
+            bool AllowEdit = ROEditable == ROE.Editable;
             // When the field already exists, only its display settings are updated. The type and
             // the TBL column stay as they are, so the type cannot be changed this way.
             if (dr.Length != 0)
@@ -243,8 +242,7 @@ namespace AdminTools
         /// <param name="FieldName">Name of the field.</param>
         public void Field_Remove(string FieldName)
         {
-            DataRow[] dr = null;
-            dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
+            DataRow[] dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
             if (dr.Length == 0) return;
             // TBL.Columns.Remove throws if the column is part of the primary key or is used by an
             // expression or a constraint; in that case the meta row is kept.
@@ -279,8 +277,7 @@ namespace AdminTools
             // An expression column is computed, so it cannot take values; that is why it is marked
             // non-editable below. An unknown field name throws here, before MetaTBL is touched.
             TBL.Columns[FieldName].Expression = Formula;
-            DataRow dr = null;
-            dr = MetaTBL.Select("FieldName = '" + FieldName + "'")[0];
+            DataRow dr = MetaTBL.Select("FieldName = '" + FieldName + "'")[0];
             dr["AllowEdit"] = false;
         }
 
@@ -329,8 +326,7 @@ namespace AdminTools
         /// <returns></returns>
         public int Field_Width(string FieldName)
         {
-            DataRow[] dr = null;
-            dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
+            DataRow[] dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
             if (dr.Length == 0) return -1;
             // This returns -1 for an unknown field, so callers must check for it before using the
             // value as a width.
@@ -344,8 +340,7 @@ namespace AdminTools
         /// <returns></returns>
         public int Field_DecWidth(string FieldName)
         {
-            DataRow[] dr = null;
-            dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
+            DataRow[] dr = MetaTBL.Select("FieldName = '" + FieldName + "'");
             if (dr.Length == 0) return -1;
             return int.Parse(dr[0]["DecimalWidth"].ToString());
         }

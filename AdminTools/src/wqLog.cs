@@ -279,7 +279,7 @@ namespace AdminTools
 
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             return;
                         }
@@ -355,7 +355,7 @@ namespace AdminTools
                             sw.WriteLine(msgN);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         if (DelayTimer > 0)
                             Thread.Sleep(DelayTimer);
@@ -366,7 +366,7 @@ namespace AdminTools
                                 sw.WriteLine(msgN);
                             }
                         }
-                        catch (Exception exi)
+                        catch (Exception)
                         {
                             return;
                         }
@@ -374,7 +374,7 @@ namespace AdminTools
                 }
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
 
 
@@ -419,7 +419,7 @@ namespace AdminTools
 
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             return;
                         }
@@ -487,7 +487,7 @@ namespace AdminTools
                             sw.WriteLine(msgN);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         if (DelayTimer > 0)
                             Thread.Sleep(DelayTimer);
@@ -498,7 +498,7 @@ namespace AdminTools
                                 sw.WriteLine(msgN);
                             }
                         }
-                        catch (Exception exi)
+                        catch (Exception)
                         {
                             return;
                         }
@@ -506,7 +506,7 @@ namespace AdminTools
                 }
             }
 
-            catch (Exception ex)
+            catch (Exception)
             {
 
 
