@@ -59,10 +59,10 @@ namespace UpdateUtility
 			try
 			{
 				this.PrgUpdating.Value = e.ProgressPercentage;
-                this.LblProgress.Text = string.Format("{0} Downloaded {1} MB of {2} MB {3} % complete...", (string)e.UserState, e.BytesReceived / 1024 / 1024, e.TotalBytesToReceive / 1024 / 1024, e.ProgressPercentage);
+                this.LblProgress.Text = string.Format("{0} Downloaded {1} MB of {2} MB {3} % complete...", e.UserState, e.BytesReceived / 1024 / 1024, e.TotalBytesToReceive / 1024 / 1024, e.ProgressPercentage);
                 
             } 
-			catch (Exception exception)
+			catch (Exception)
 			{
 				
 			}
@@ -82,7 +82,7 @@ namespace UpdateUtility
 				this.LblStatus.Text = "Successfully Downloaded Update.";
 				this.UpdateBuild();
 			} 
-			catch (Exception exception)
+			catch (Exception)
 			{
 				
 			}
@@ -100,7 +100,7 @@ namespace UpdateUtility
 		{
 			try
 			{
-				var start = new ProcessStartInfo("cmd.exe", "/c " + "msiexec " + "/x " + "{F8A44D04-F3DE-47D1-AD58-49BD19E28400} /quiet" + " /norestart")
+				var start = new ProcessStartInfo("cmd.exe", "/c msiexec /x {F8A44D04-F3DE-47D1-AD58-49BD19E28400} /quiet /norestart")
 				{
 					CreateNoWindow = true,
 					UseShellExecute = false,
@@ -108,17 +108,17 @@ namespace UpdateUtility
 					RedirectStandardOutput = true
 				};
 				Process process = Process.Start(start);
-				if ((process != null))
+				if (process != null)
 				{
 					process.WaitForExit();
 
-                    string output = process.StandardOutput.ReadToEnd();
-					string errors = process.StandardError.ReadToEnd();
+                    process.StandardOutput.ReadToEnd();
+					process.StandardError.ReadToEnd();
 
 					process.Close();
 				}
 			}
-			catch (Exception exception)
+			catch (Exception)
 			{
 				
 			}
@@ -135,7 +135,7 @@ namespace UpdateUtility
                 string commandfile = "cmd.exe /c \"" + path + "\"";
                 Interaction.Shell(commandfile, windowstyle, false, -1);
             }
-            catch (Exception exception)
+            catch (Exception)
             {
 
 
@@ -180,7 +180,7 @@ namespace UpdateUtility
                 }
                 result = standardOut.ToString();
             }
-            catch (Exception tt)
+            catch (Exception)
             {
                
             }

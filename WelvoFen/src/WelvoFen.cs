@@ -119,8 +119,7 @@ namespace WelvoFen
 			Uri[] baseAddress = new Uri[] { new Uri(HTTPPath), new Uri(TCPPath) };
 			m_svcHost = new ServiceHost(typeof(global::WelvoFen.WCF.VPNService), baseAddress);
 
-			ServiceMetadataBehavior metadataBehavior;
-			metadataBehavior = new ServiceMetadataBehavior();
+			ServiceMetadataBehavior metadataBehavior = new ServiceMetadataBehavior();
 			// The mex endpoints below need this behavior on the host, or WCF rejects the
 			// IMetadataExchange contract when the host opens.
 			m_svcHost.Description.Behaviors.Add(metadataBehavior);

@@ -202,7 +202,7 @@ namespace WelvoFen.WCF
                 fs.SetLength(0);
                 fs.Close();
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
         }
 
         private void HFC_Ready()
@@ -320,9 +320,9 @@ namespace WelvoFen.WCF
             vADMIN.wqLG.WriteLog("SERVICE: IsValidURL: '" + URL + "'");
             if (HFC == null) { HFC_Ready(); }
             vADMIN?.wqLG.WriteLog("  IsValidURL(): " + URL);
-            bool bTmp = HFC.IsValidURL(URL);
-            vADMIN?.wqLG.WriteLog(string.Format("  IsValidURL(): {0}; {1}", bTmp, URL));
-            return bTmp;
+            bool Valid = HFC.IsValidURL(URL);
+            vADMIN?.wqLG.WriteLog(string.Format("  IsValidURL(): {0}; {1}", Valid, URL));
+            return Valid;
         }
         //
         public void ChangeURL(string URL_Old, string URL_New, bool ViceVersa)
@@ -500,10 +500,10 @@ namespace WelvoFen.WCF
                 using (var _64out = _64sw.CreateSubKey("WireGuard"))
                     _64out.SetValue("DangerousScriptExecution", 1);
             }
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 vADMIN?.wqLG.WriteLog("ERR: TimeoutException -> RegKeyWG()");
-                try { DalriRenLibrary.App.Settings.ReCreateService(); } catch (Exception _ex) { }
+                try { DalriRenLibrary.App.Settings.ReCreateService(); } catch (Exception) { }
             }
             catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: RegKeyWG(); " + ex.Message + ln + ln + ex.ToString() + ")"); }
         }
@@ -516,10 +516,10 @@ namespace WelvoFen.WCF
                 DalriRenLibrary.Library.DalriRen.Administrator.shell(command);
             }
 
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 vADMIN?.wqLG.WriteLog("ERR: TimeoutException -> shell()");
-                try { DalriRenLibrary.App.Settings.ReCreateService(); } catch (Exception _ex) { }
+                try { DalriRenLibrary.App.Settings.ReCreateService(); } catch (Exception) { }
             }
             catch (Exception ex) { vADMIN?.wqLG.WriteLog("SERVICE ERROR: shell(" + command + "); " + ex.Message + ln + ln + ex.ToString() + ")"); }
         }
