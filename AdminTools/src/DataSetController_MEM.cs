@@ -372,11 +372,11 @@ namespace AdminTools
 
         public bool Field_SetPrimaryKey(string TableName, string PKFieldList)
         {
-            string TT = "(normal)";
+            string TableKind = "(normal)";
 
-            if (LIST_Table_MEM.Contains(TableName)) { TT = "(MEM)"; }
+            if (LIST_Table_MEM.Contains(TableName)) { TableKind = "(MEM)"; }
 
-            LG.WriteLog(System.Environment.NewLine + "Setting Primary Key: '" + TableName + TT + "':- '" + PKFieldList + "'");
+            LG.WriteLog(System.Environment.NewLine + "Setting Primary Key: '" + TableName + TableKind + "':- '" + PKFieldList + "'");
 
             // MEM tables are routed to Table_MEM, and other listed tables to DBTools. False means
             // the name is in neither list.
@@ -412,11 +412,11 @@ namespace AdminTools
             int WD; // Width Dec
             string PK;  // PrimaryKey field
 
-            string TT = "(normal)";
+            string TableKind = "(normal)";
 
-            if (LIST_Table_MEM.Contains(TableName)) { TT = "(MEM)"; }
+            if (LIST_Table_MEM.Contains(TableName)) { TableKind = "(MEM)"; }
 
-            LG.WriteLog(System.Environment.NewLine + "TABLE STRUCTURE: '" + TableName + "' " + TT);
+            LG.WriteLog(System.Environment.NewLine + "TABLE STRUCTURE: '" + TableName + "' " + TableKind);
             if (!LIST_Table.Contains(TableName))
             {
                 LG.WriteLog("  Table Not Found");

@@ -572,25 +572,25 @@ namespace AdminTools
                 return false;
             }
 
-            var sv = "";
+            var SaveFile = "";
             // This joins the path with exactly one backslash. "C:\x\" plus "a.dll" gives
             // "C:\x\a.dll", and "C:\x" gives the same result.
             if ((SavePath.LastIndexOf("\\") + 1) == SavePath.Length)
             {
-                sv = SavePath + FileName;
+                SaveFile = SavePath + FileName;
             }
             else
             {
-                sv = SavePath + "\\" + FileName;
+                SaveFile = SavePath + "\\" + FileName;
             }
 
             wqLG.WriteLog("Saving DalriRen '" + FileName + "', Path: " + SavePath);
 
             // Any existing file is removed first; FileMode.Create below would also truncate it.
-            File_DeleteIfExists(sv);
+            File_DeleteIfExists(SaveFile);
             try
             {
-                using (FileStream fileToSave = new FileStream(sv, FileMode.Create))
+                using (FileStream fileToSave = new FileStream(SaveFile, FileMode.Create))
                 {
                     while (ResourceStream.Position < ResourceStream.Length)
                     {

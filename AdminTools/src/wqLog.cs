@@ -181,18 +181,18 @@ namespace AdminTools
         }
 
 
-        DateTime dt2;
+        DateTime LogTime;
 
         public void WriteLog(string LogFileNameNEW, string Msg)
         {
             if (ForceLog == false)
                 if (PAUSELOG == true)
                     return;
-            dt2 = DateTime.Now;
+            LogTime = DateTime.Now;
             // The timestamp is built by hand. Day and month are padded to two digits and the year
             // to four. The time is TimeOfDay to the millisecond, so 07:05:09.1234567 gives
             // 07:05:09.123, and a whole second gives 07:05:09.000.
-            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
+            DateTimeText = "'" + LogTime.Day.ToString("0#") + "/" + LogTime.Month.ToString("0#") + "/" + LogTime.Year.ToString("000#") + " " + LogTime.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
 
             WriteLogTXT(LogFileNameNEW, Msg);
         }
@@ -203,8 +203,8 @@ namespace AdminTools
             if (ForceLog == false)
                 if (PAUSELOG == true)
                     return;
-            dt2 = DateTime.Now;
-            DateTimeText = "'" + dt2.Day.ToString("0#") + "/" + dt2.Month.ToString("0#") + "/" + dt2.Year.ToString("000#") + " " + dt2.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
+            LogTime = DateTime.Now;
+            DateTimeText = "'" + LogTime.Day.ToString("0#") + "/" + LogTime.Month.ToString("0#") + "/" + LogTime.Year.ToString("000#") + " " + LogTime.TimeOfDay.ToString(@"hh\:mm\:ss\.fff");
             // DBFile writes nothing, and LogTextFileAndDB writes only the text file.
             switch (LogLoc)
             {

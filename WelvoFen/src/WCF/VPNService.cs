@@ -489,16 +489,16 @@ namespace WelvoFen.WCF
             vADMIN?.wqLG.WriteLog("SERVICE: RegKeyWG()");
             try
             {
-                using (var _32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                using (var _32sw = _32.OpenSubKey(@"SOFTWARE\", true))
-                using (var _32out = _32sw.CreateSubKey("WireGuard"))
-                    _32out.SetValue("DangerousScriptExecution", 1);
+                using (var HKLM32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (var Software32 = HKLM32.OpenSubKey(@"SOFTWARE\", true))
+                using (var WireGuard32 = Software32.CreateSubKey("WireGuard"))
+                    WireGuard32.SetValue("DangerousScriptExecution", 1);
 
                 //
-                using (var _64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-                using (var _64sw = _64.OpenSubKey(@"SOFTWARE\", true))
-                using (var _64out = _64sw.CreateSubKey("WireGuard"))
-                    _64out.SetValue("DangerousScriptExecution", 1);
+                using (var HKLM64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (var Software64 = HKLM64.OpenSubKey(@"SOFTWARE\", true))
+                using (var WireGuard64 = Software64.CreateSubKey("WireGuard"))
+                    WireGuard64.SetValue("DangerousScriptExecution", 1);
             }
             catch (TimeoutException)
             {
