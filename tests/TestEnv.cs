@@ -102,10 +102,12 @@ static class TestEnv
     /// </summary>
     public const string ServiceHosts = "/drivers/etc/hosts";
 
+    public static readonly string[] TestHosts = { "# test hosts", "10.0.0.1 intranet.local" };
+
     public static void ResetServiceHosts()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(ServiceHosts));
-        File.WriteAllLines(ServiceHosts, new[] { "# test hosts", "10.0.0.1 intranet.local" });
+        File.WriteAllLines(ServiceHosts, TestHosts);
     }
 
     /// <summary>Waits up to five seconds for a process that was not awaited to write its line.</summary>

@@ -10,7 +10,6 @@ using Xunit;
 public class VPNServiceTests
 {
     static readonly string AppData = TestEnv.Root + "/drive/Users/" + Environment.UserName + "/AppData/Local/DalriRen";
-    static readonly string[] TestHosts = { "# test hosts", "10.0.0.1 intranet.local" };
     readonly string Log = TestEnv.StubLog();
     readonly VPNService Service;
 
@@ -30,7 +29,7 @@ public class VPNServiceTests
         Service.SetDefaultGateWay("10.0.0.254");
         Assert.Equal(new[] { "127.0.0.1" }, Service.AddURLToHostFile("localhost", false));
         Assert.Null(Service.AddURLToHostFile("1.2.3.4", false));
-        Assert.Equal(TestHosts.Concat(new[] { "127.0.0.1 localhost  # QUARIRIX 1", "127.0.0.1 www.localhost  # QUARIRIX", "1.2.3.4 1.2.3.4  # QUARIRIX" }), Hosts());
+        Assert.Equal(TestEnv.TestHosts.Concat(new[] { "127.0.0.1 localhost  # QUARIRIX 1", "127.0.0.1 www.localhost  # QUARIRIX", "1.2.3.4 1.2.3.4  # QUARIRIX" }), Hosts());
         string Routes = TestEnv.WaitFor(Log, "route add 1.2.3.4");
         Assert.Contains("cmd.exe /c route add 127.0.0.1 mask 255.255.255.255 10.0.0.254", Routes);
         Assert.Contains("cmd.exe /c route add 1.2.3.4 mask 255.255.255.255 10.0.0.254", Routes);
@@ -43,12 +42,12 @@ public class VPNServiceTests
     {
         Service.AddURLToHostFile("1.2.3.4", false);
         Service.ChangeURL("1.2.3.4", "5.6.7.8", false);
-        Assert.Equal(TestHosts.Concat(new[] { "5.6.7.8 5.6.7.8  # QUARIRIX" }), Hosts());
+        Assert.Equal(TestEnv.TestHosts.Concat(new[] { "5.6.7.8 5.6.7.8  # QUARIRIX" }), Hosts());
         Assert.True(Service.RemoveURLFromHostFile("5.6.7.8"));
-        Assert.Equal(TestHosts, Hosts());
+        Assert.Equal(TestEnv.TestHosts, Hosts());
         Service.AddURLToHostFile("localhost", false);
         Service.ClearQUARIRIXEntries("");
-        Assert.Equal(TestHosts, Hosts());
+        Assert.Equal(TestEnv.TestHosts, Hosts());
     }
 
     [Fact]
@@ -73,9 +72,9 @@ public class VPNServiceTests
         Service.LoadSavedURLs();
         Assert.Equal(new[] { "localhost" }, FileFolderTools.LIST_URLs.Keys);
         Service.HostFile_AddSavedURLs();
-        Assert.Equal(TestHosts.Concat(new[] { "127.0.0.1 localhost  # QUARIRIX 1" }), Hosts());
+        Assert.Equal(TestEnv.TestHosts.Concat(new[] { "127.0.0.1 localhost  # QUARIRIX 1" }), Hosts());
         Service.HostFile_Clear();
-        Assert.Equal(TestHosts, Hosts());
+        Assert.Equal(TestEnv.TestHosts, Hosts());
     }
 
     [Fact]
@@ -146,7 +145,7 @@ public class VPNServiceTests
     {
         Assert.Null(Service.AddURLToHostFile("no-such-host.invalid", false));
         Assert.False(Service.IsValidURL("no-such-host.invalid"));
-        Assert.Equal(TestHosts, Hosts());
+        Assert.Equal(TestEnv.TestHosts, Hosts());
 
         Service.SetDefaultGateWay("10.0.0.254");
         Service.SetDefaultGateWay("gateway.example");
